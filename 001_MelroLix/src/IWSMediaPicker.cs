@@ -1,0 +1,10 @@
+namespace MelroLix
+{
+  /// <summary>
+  /// Opens the platform's media picker; the result arrives through ReceivedMediaPickerEvent.
+  /// </summary>
+  public interface IWSMediaPicker
+  {
+    void StartMediaPicker();
+  }
+}

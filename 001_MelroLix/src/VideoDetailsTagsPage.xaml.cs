@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using Xamarin.Forms;
+using Plugin.Settings;
+using System.Threading.Tasks;
+
+namespace MelroLix
+{
+	public partial class VideoDetailsTagsPage : ContentPage
+	{
+        /// <summary>
+        /// Set by every edit (switch, rename, add, delete) so the caller can tell whether the
+        /// database needs writing back.
+        /// </summary>
+        private bool _needsDBUpdate;
+		/// <summary>
+		/// Snapshot of the video's tags taken once when the page is built; later list rebuilds
+		/// compare against this copy, so switch states are not re-read from the repository.
+		/// </summary>
+		List<TblTags> _currentMoveTagsList = Pages.Details.GetAllTags();
+		public IList<DanceTagsListEntry> TagsList { get; set; }
+	
+		public VideoDetailsTagsPage ()
+		{
+			this.Title = "Edit Tags";
+            InitializeComponent ();
+            InitializeTagList();
+            // Reset after InitializeTagList because setting up bound switches and entries can
+            // raise change events that set the flag.
+            _needsDBUpdate = false;
+        }
+
+        /// <summary>
+        /// Clearing the selection keeps a tap from leaving the row highlighted; the same event
+        /// fires again with null.
+        /// </summary>
+        void OnSelectedItem(object sender, EventArgs e){
+            ((ListView)sender).SelectedItem = null; // de-select the row
+        }
+
+        async void OnDeleteTag(object sender, EventArgs e){
+            var mi = ((MenuItem)sender);
+            var _TagId = (int)mi.CommandParameter;
+            // Confirmation is asked only when the tag is in use; an unused tag is deleted straight
+            // away.
+            var _used = await App.DanceMovesRepo.GetUsedTagsCountAsync(_TagId);
+            if (_used > 0)
+            {
+                var answer = await DisplayAlert("Tag is still used by at least one video", "are you sure you want to delete?", "OK", "CANCEL");
+                if (!answer)
+                    return;
+            }
+
+            await App.DanceMovesRepo.DeleteTagAsync(_TagId);
+
+            await InitializeTagList();
+
+            // Other pages cache tag lists, so they are rebuilt after the delete to avoid showing
+            // the removed tag.
+            await Pages.Details.InitializeContent();
+            await Pages.Filter.InitializeTagList();
+            _needsDBUpdate = true;
+         }
+
+        void OnNewTagChanged(object sender, TextChangedEventArgs e)
+        {
+            var text = ((Entry)sender).Text;
+            // Keeps names at 25 characters by dropping the last character; a paste that overshoots
+            // by more is trimmed one character per event.
+            if (text.Length > 25)
+            {
+                // remove last char
+                text = text.Remove(text.Length - 1);
+                ((Entry)sender).Text = text;
+            }
+        }
+
+        void OnTagTextChanged(object sender, TextChangedEventArgs e)
+        {
+            _needsDBUpdate = true;
+        }
+
+
+        void OnTagSwitchChanged(object sender, ToggledEventArgs e)
+        {
+            _needsDBUpdate = true;
+        }
+
+
+        async void OnAddNewTag(object sender, EventArgs e)
+        {
+            //check if the name already is in the tags list
+            var _found = await App.DanceMovesRepo.CheckIfTagExists(entryNewTag.Text);
+            // A negative result means no tag with this name exists yet.
+            if (_found < 0)
+            {
+                var newTag = new DanceTagsListEntry();
+
+                newTag.TagId = await App.DanceMovesRepo.AddNewTagAsync(entryNewTag.Text);
+                newTag.Name = entryNewTag.Text;
+                newTag.UsedCount = 0;
+                newTag.SwitchOn = false;
+
+                // Inserted at the top so the new tag is visible without scrolling; it starts
+                // switched off.
+                TagsList.Insert(0, newTag);
+
+                await Pages.Filter.InitializeTagList();
+                _needsDBUpdate = true;
+            }
+            else
+                await DisplayAlert("Tag already exists", "Choose as different name", "OK");
+         }
+
+
+        public async Task InitializeTagList()
+        {
+            var _rows = await App.DanceMovesRepo.GetAllTagsAsync();
+
+            TagsList = new ObservableCollection<DanceTagsListEntry>();
+            for (int i = 0; i < _rows.Count; i++)
+            {
+                var newTag = new DanceTagsListEntry();
+
+                newTag.TagId = _rows[i].Id;
+                newTag.Name = _rows[i].Name;
+                var _used = await App.DanceMovesRepo.GetUsedTagsCountAsync(_rows[i].Id);
+                newTag.UsedCount = _used;
+                newTag.IsDirty = false;
+                newTag.SwitchOn = false;
+                foreach (var tag in _currentMoveTagsList)
+                {
+                    if (tag.Id == _rows[i].Id)
+                    {
+                        newTag.SwitchOn = true;
+                    }
+                }
+                TagsList.Add(newTag);
+
+            }
+
+            tagsList.ItemsSource = TagsList;
+
+        }
+    }
+}
