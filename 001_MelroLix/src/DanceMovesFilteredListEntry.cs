@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using Xamarin.Forms;
 using SQLite.Net.Async;
@@ -7,6 +8,93 @@ using static MelroLix.ThumbNails;
 
 namespace MelroLix
 {
+    /// <summary>
+    /// One row of the clip list. Selection and the picture change while the row is on screen, so
+    /// the row notifies those changes.
+    /// </summary>
+    public class DanceMovesFilteredListEntry : INotifyPropertyChanged
+    {
+        /// <summary>
+        /// What the row's picture is looked up by: the clip's path and its id.
+        /// </summary>
+        public class VideoID
+        {
+            public string VideoPath;
+            public int Id;
+        }
+
+        private bool _isSelected;
+        private bool _isSelectable;
+        private bool _refreshThumbnail;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public int Id { get; set; }
+        public string Title { get; set; }
+        public string YoutubeVideoKey { get; set; }
+        public DateTime DateAdded { get; set; }
+        public string Rating { get; set; }
+        public string Level { get; set; }
+        public DateTime DateCreated { get; set; }
+        public DateTime LastViewed { get; set; }
+        public bool IsNew { get; set; }
+
+        public bool IsSelected
+        {
+            get { return _isSelected; }
+            set
+            {
+                _isSelected = value;
+                OnPropertyChanged(nameof(IsSelected));
+            }
+        }
+
+        public bool IsSelectable
+        {
+            get { return _isSelectable; }
+            set
+            {
+                _isSelectable = value;
+                OnPropertyChanged(nameof(IsSelectable));
+            }
+        }
+
+        /// <summary>
+        /// Setting it to true makes the row look up its picture again, e.g. after the picture
+        /// files were made.
+        /// </summary>
+        public bool RefreshThumbnail
+        {
+            get { return _refreshThumbnail; }
+            set
+            {
+                _refreshThumbnail = value;
+                if (value)
+                {
+                    OnPropertyChanged(nameof(UniqueVideoID));
+                }
+            }
+        }
+
+        public VideoID UniqueVideoID
+        {
+            get { return new VideoID { VideoPath = YoutubeVideoKey, Id = Id }; }
+        }
+
+        /// <summary>
+        /// The line under the title, e.g. "Level 2 | Rating 3 | created 05 Mar 2016".
+        /// </summary>
+        public string Description
+        {
+            get { return Level + " | " + Rating + " | created " + DateCreated.ToString("dd MMM yyyy"); }
+        }
+
+        private void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+
     public class ImageConverterHelper
     {        
         public ImageConverterHelper()

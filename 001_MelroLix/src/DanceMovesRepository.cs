@@ -9,7 +9,6 @@ using System.Globalization;
 
 using System.Xml;
 using Xamarin.Forms;
-using SqliteAsync.Extensions;
 using SqliteAsync.Helpers;
 
 namespace MelroLix
@@ -116,7 +115,7 @@ namespace MelroLix
             // changes. Only a new path adds a row.
             using (var releaser = await Locker.LockAsync())
             {
-                List<TblCloudPlaylists> playList = await dbConn.Table<TblCloudPlaylists>().Where(i => i.listPath == listPath).ToListAsync();
+                List<TblCloudPlaylists> playList = await dbConn.Table<TblCloudPlaylists>().Where(i => i.CloudPath == listPath).ToListAsync();
                 if (playList.Count > 0)
                 {
                    TblCloudPlaylists toBeChanged = playList.First();
@@ -125,7 +124,7 @@ namespace MelroLix
                 else
                 {   
                    TblCloudPlaylists newList = new TblCloudPlaylists();
-                   newList.listPath = listPath;
+                   newList.CloudPath = listPath;
                    await dbConn.InsertAsync(newList);
                }
             }
@@ -356,7 +355,6 @@ namespace MelroLix
         /// </summary>
         public async Task<int> AddNewMoveAsync(TblVideos newVideo, List<string> tagNames, bool overwrite = false)
         {
-            using (var releaser = await Locker.LockAsync())
             {
                 TblVideos_Tags videoTag;
                 int videoId = await dbConn.InsertAsync(newVideo);
@@ -463,7 +461,6 @@ namespace MelroLix
         /// </summary>
         public async Task UpdateMoveAndTagsAsync(TblVideos video)
         {
-            using (var releaser = await Locker.LockAsync())
             {
                 int videoId = video.Id;
                 // first delete all relationships     
@@ -523,7 +520,6 @@ namespace MelroLix
         /// </summary>
         public async Task UpdateTagsAsync(List<TblTags> allTags)
         {
-            using (var releaser = await Locker.LockAsync())
             {
                 // look for Empty Tags
                 List<TblTags> Results = await dbConn.Table<TblTags>().ToListAsync();

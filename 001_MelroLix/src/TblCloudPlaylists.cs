@@ -7,7 +7,7 @@ namespace MelroLix
     /// One row per cloud playlist location. LastTimeChecked records when that location was last
     /// examined.
     /// </summary>
-    [SQLite.Net.Attributes.Table("CloudPlaylists")]
+    [SQLite.Net.Attributes.Table("TblCloudPlaylists")]
     public class TblCloudPlaylists
     {
         public TblCloudPlaylists()

@@ -114,6 +114,78 @@ namespace MelroLix
          }
 
 
+        /// <summary>
+        /// Applies this page's edits: new tag names go to the repository, and the open clip gets
+        /// the tags switched on here (a renamed one under its new name). Returns false, applying
+        /// nothing, when a name is empty or given twice, so that the tags page is opened again.
+        /// </summary>
+        public async Task<bool> UpdateCurrentTags()
+        {
+            if (!_needsDBUpdate)
+            {
+                return true;
+            }
+
+            var names = new HashSet<string>();
+            foreach (var entry in TagsList)
+            {
+                if (string.IsNullOrWhiteSpace(entry.Name) || !names.Add(entry.Name))
+                {
+                    return false;
+                }
+            }
+
+            var renamed = false;
+            foreach (var entry in TagsList)
+            {
+                if (entry.IsDirty)
+                {
+                    await App.DanceMovesRepo.UpdateTagAsync(new TblTags { Id = entry.TagId, Name = entry.Name });
+                    entry.IsDirty = false;
+                    renamed = true;
+                }
+            }
+
+            var videoTags = Pages.Details.GetAllTags();
+            for (int i = videoTags.Count - 1; i >= 0; i--)
+            {
+                var entry = FindTag(videoTags[i].Id);
+                if (entry == null || !entry.SwitchOn || entry.Name != videoTags[i].Name)
+                {
+                    Pages.Details.RemoveTagAt(i);
+                }
+            }
+
+            videoTags = Pages.Details.GetAllTags();
+            foreach (var entry in TagsList)
+            {
+                if (entry.SwitchOn && !videoTags.Exists(tag => tag.Id == entry.TagId))
+                {
+                    Pages.Details.AddTag(entry.TagId, entry.Name);
+                }
+            }
+            Pages.Details.UpdateContent();
+
+            if (renamed)
+            {
+                await Pages.Filter.InitializeTagList();
+            }
+            _needsDBUpdate = false;
+            return true;
+        }
+
+        DanceTagsListEntry FindTag(int tagId)
+        {
+            foreach (var entry in TagsList)
+            {
+                if (entry.TagId == tagId)
+                {
+                    return entry;
+                }
+            }
+            return null;
+        }
+
         public async Task InitializeTagList()
         {
             var _rows = await App.DanceMovesRepo.GetAllTagsAsync();

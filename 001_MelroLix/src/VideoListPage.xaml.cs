@@ -633,7 +633,7 @@ namespace MelroLix
 		{
 			if (await LimitationReached ()) return;
 			Pages.NewDetails (newVideo);
-			await Navigation.PushAsync(Pages.Details);
+			await Navigation.PushAsync((Page)Pages.Details);
 		}
 
 
@@ -673,7 +673,7 @@ namespace MelroLix
 			{
 				TblVideos video = await App.DanceMovesRepo.GetMoveAsync (entry.Id);
 				Pages.NewDetails (video);
-				await Navigation.PushAsync (Pages.Details);
+				await Navigation.PushAsync ((Page)Pages.Details);
 			}
 			else
 			{
@@ -726,7 +726,7 @@ namespace MelroLix
 			} else if (langSelected == "Populate") {
 				// testing long lists 
 				for (int x=0; x<100; x++) {
-					List<TblTags> tempList = null;
+					List<string> tempList = null;
 					TblVideos defaultVideo = new TblVideos ();
 					defaultVideo.Title = string.Format ("Title {0}", x);
 					defaultVideo.DateCreated = DateTime.Now;
@@ -852,7 +852,7 @@ namespace MelroLix
 
 			foreach (DanceMovesFilteredListEntry item in DanceMovesList)
 			{
-				List<TblTags> tagsOfMove = await App.DanceMovesRepo.GetTagsOfMove(item.Id);
+				List<TblTags> tagsOfMove = await App.DanceMovesRepo.GetTagsAsync(item.Id);
 
 				foreach (TblTags videoTag in tagsOfMove) {
 					// Tags are de-duplicated by Id. This makes one repository call per listed
@@ -877,7 +877,7 @@ namespace MelroLix
 				// check if the move currently playing is the oneinstancie
 				if (!moveOutIssued) {
 					// player is still alive and didn't open a new list view. Return to playing. The page is still open all the time
-					await Navigation.PushAsync(Pages.Details, true);
+					await Navigation.PushAsync((Page)Pages.Details, true);
 				} else {
 					await Pages.Details.DoneSaving ();
 				}

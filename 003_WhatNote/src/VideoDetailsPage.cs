@@ -187,6 +187,7 @@ namespace WhatNote
 		public void UpdateContent()
 		{
 			CurrentVideo.TagsList = VideoTagsList.GetAllTagsToString ();
+			CurrentVideo.Tags = VideoTagsList.GetAllTags ();
 		}
 
     	async void OnDescriptionFocus(object sender, FocusEventArgs e)
@@ -264,7 +265,7 @@ namespace WhatNote
 		}
 	
 
-	 	async Task OnSave(object sender, EventArgs e)
+	 	async void OnSave(object sender, EventArgs e)
 		{	
 			await MelroLix.Pages.List.UpdateCurrentMove (true);
 			Initialize ();
@@ -388,7 +389,7 @@ namespace WhatNote
 			if (!isVideoPageStarted) 
 			{
 				isVideoPageStarted = true;
-				if (VideoPath.GetSourceID (CurrentVideo.YoutubeVideoKey) == VideoPath.SourceID.NoVideoFile) {
+				if (VideoPath.GetSourceID (CurrentVideo.YoutubeVideoKey) == VideoPath.SourceID.Unknown) {
 					await DisplayAlert ("No video available", "record one yourself or download via internet source (Youtube, GoogleDrive, DropBox ...)", "OK");
 				}
 				else if (VideoPath.IsInternetSource (CurrentVideo.YoutubeVideoKey) &&
@@ -448,9 +449,9 @@ namespace WhatNote
 
 				// Only YouTube links need their data fetched; unknown links are dropped, and any
 				// other source is stored as the key directly.
-				if (sourceId == VideoPath.SourceID.YouTubeData_V4) {
+				if (sourceId == VideoPath.SourceID.YouTube) {
 					result = await intern.RetrieveDataFromYoutubeLink (link, MelroLix.Pages.Details.GetCurrentVideo (), true); 	
-				} else if (sourceId == VideoPath.SourceID.NoVideoFile) {
+				} else if (sourceId == VideoPath.SourceID.Unknown) {
 					result = false;
 				} else {
 					CurrentVideo.YoutubeVideoKey = link;
