@@ -19,7 +19,7 @@ namespace WhatNote.Tests
 	{
 		static DanceMovesRepository NewRepository()
 		{
-			Environment.SetEnvironmentVariable("WHATNOTE_DEVICE", Path.Combine(Path.GetTempPath(), "whatnote-tests", Guid.NewGuid().ToString("N")));
+			TestDevice.Fresh();
 			return new DanceMovesRepository(new SQLitePlatformAndroid());
 		}
 

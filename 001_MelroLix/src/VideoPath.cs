@@ -68,7 +68,7 @@ namespace MelroLix
                 }
                 else if (videoPath.Contains("vimeo.com"))
                 {
-                    video_source_id = VideoPath.SourceID.DropBox;
+                    video_source_id = VideoPath.SourceID.Vimeo;
                 }
                 else
                 {

@@ -27,11 +27,17 @@ using System.Timers;
 using System.Collections.Generic;
 using System.Text;
 
-using MelroLix.Addons;
 using Android.Util;
 using System.Threading.Tasks;
 using System.Security.Cryptography;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MelroLix.Droid.ClipBoard))]
+[assembly: Xamarin.Forms.Dependency(typeof(MelroLix.Droid.Timers))]
+[assembly: Xamarin.Forms.Dependency(typeof(MelroLix.Droid.ImageProcessing))]
+[assembly: Xamarin.Forms.Dependency(typeof(MelroLix.Droid.AppInfo))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MelroLix.RangeSlider), typeof(MelroLix.Droid.RangeSliderRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MelroLix.WSVideoView), typeof(MelroLix.Droid.WSVideoViewRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MelroLix.WebViewYoutubeRenderer), typeof(MelroLix.Droid.WebViewCustomRenderer))]
 namespace MelroLix.Droid
 {
     [Activity(Label = "MelroLix.Droid", MainLauncher = false, ConfigurationChanges = (ConfigChanges.Orientation | ConfigChanges.ScreenSize))]
@@ -805,7 +811,7 @@ namespace MelroLix.Droid
         {
             get
             {
-                return Settings.Secure.GetString(Forms.Context.ContentResolver, Settings.Secure.AndroidId);
+                return Android.Provider.Settings.Secure.GetString(Forms.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
             }
         }
         public string PackageName

@@ -13,9 +13,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using SQLite.Net.Platform.XamarinAndroid;
 
+using MelroLix;
 using MelroLix.Droid;
-using MelroLix.Pages;
-using WhatNote.MobileApp.Core;
+using static MelroLix.Pages;
 
 namespace WhatNote.Droid
 {
@@ -35,7 +35,7 @@ namespace WhatNote.Droid
       base.OnCreate(bundle);
 
       /** Show WhatNote in full screen **/ 
-      AppContext.MainActivityWindow = Window;
+      MelroLix.Droid.AppContext.MainActivityWindow = Window;
       Window.AddFlags(WindowManagerFlags.Fullscreen);
 
       Console.WriteLine("--- MainActivity:OnCreate");
@@ -53,7 +53,36 @@ namespace WhatNote.Droid
       // Forms must be initialised before LoadApplication, and the billing and picker objects must
       // exist first since the app takes them.
       global::Xamarin.Forms.Forms.Init(this, bundle);
-      LoadApplication(new MobileApp.Core.App(new SQLitePlatformAndroid(), _InAppBilling, _MediaPicker));
+      SetAppIntents(Intent);
+      LoadApplication(new App(new SQLitePlatformAndroid(), _InAppBilling, _MediaPicker));
+    }
+
+    /// <summary>
+    /// SingleTask: a link or file shared while the app runs arrives here, before OnResume.
+    /// </summary>
+    protected override void OnNewIntent(Intent intent)
+    {
+      base.OnNewIntent(intent);
+      SetAppIntents(intent);
+    }
+
+    /// <summary>
+    /// Hands a shared YouTube link, other http link (a playlist), video file or playlist file (its
+    /// XML text) to AppIntents; the launcher's intent carries none of them.
+    /// </summary>
+    private void SetAppIntents(Intent intent)
+    {
+      string link = intent.Action == Intent.ActionSend ? intent.GetStringExtra(Intent.ExtraText) : intent.DataString;
+      if (String.IsNullOrEmpty(link))
+        return;
+      if (VideoPath.IsYouTubeSource(link))
+        AppIntents.SetYoutubeString(link);
+      else if (VideoPath.IsInternetSource(link))
+        AppIntents.SetPlaylistURL(link);
+      else if (intent.Type != null && intent.Type.StartsWith("video/"))
+        AppIntents.SetVideoFile(GetRealPathFromURI(intent.Data));
+      else
+        AppIntents.SetFileString(System.IO.File.ReadAllText(GetRealPathFromURI(intent.Data)));
     }
 
     protected override void OnResume()

@@ -1,0 +1,27 @@
+using System;
+using System.IO;
+using Android.Host;
+
+namespace WhatNote.Tests
+{
+	/// <summary>
+	/// A fresh device folder for each test, and the app started on it with the five lists preloaded.
+	/// </summary>
+	public static class TestDevice
+	{
+		public static void Fresh()
+		{
+			Environment.SetEnvironmentVariable("WHATNOTE_DEVICE", Path.Combine(Path.GetTempPath(), "whatnote-tests", Guid.NewGuid().ToString("N")));
+		}
+
+		public static AndroidHost StartPreloaded()
+		{
+			Fresh();
+			var host = AndroidHost.Start();
+			host.Do("tap Got it");
+			host.Do("tap Got it");
+			host.Do("tap preload");
+			return host;
+		}
+	}
+}
