@@ -225,6 +225,7 @@ namespace MelroLix
 			} else if (!String.IsNullOrEmpty (videoFile)) {
 				if (await LimitationReached ()) return;
 				TblVideos defaultVideo = new TblVideos ();
+				defaultVideo.Id = -1;
 
 				// The title is the file name without its extension, taken after the last slash.
 				// For example "/a/b/salsa.turn.mp4" gives "salsa.turn". A path with no slash or no
