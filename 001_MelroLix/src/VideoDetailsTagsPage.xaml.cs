@@ -53,6 +53,7 @@ namespace MelroLix
             }
 
             await App.DanceMovesRepo.DeleteTagAsync(_TagId);
+            _currentMoveTagsList.RemoveAll(tag => tag.Id == _TagId);
 
             await InitializeTagList();
 

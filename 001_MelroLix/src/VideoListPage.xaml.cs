@@ -1014,7 +1014,7 @@ namespace MelroLix
 						closeCurrentDetails = false;
 					}
 				} else {
-					closeCurrentDetails = false;
+					closeCurrentDetails = true;
 				}
 			} catch (Exception ) {
 				// Any failure keeps the details open, so the changes are not lost.

@@ -334,6 +334,9 @@ namespace Android.Host
 				case Switch toggle:
 					texts.Add(toggle.IsToggled ? "(on)" : "(off)");
 					return;
+				case Entry field:
+					texts.Add(field.Text);
+					return;
 			}
 			foreach (var child in ((IElementController)element).LogicalChildren)
 			{
@@ -449,7 +452,7 @@ namespace Android.Host
 					OnMain(() => Toggle(Find(rest)));
 					break;
 				case "type":
-					OnWithValue(rest, (item, text) => Set<InputView>(item, "an entry", input => input.Text = text));
+					OnWithValue(rest, (item, text) => Set<InputView>(item.Cell is ViewCell row ? new ScreenItem { Number = item.Number, Target = Views(row.View).OfType<InputView>().SingleOrDefault() } : item, "an entry", input => input.Text = text));
 					break;
 				case "pick":
 					OnWithValue(rest, (item, text) => Set<Picker>(item, "a picker", picker => picker.SelectedIndex = IndexOf(picker.Items, text)));
