@@ -65,7 +65,9 @@ namespace MelroLix
         public string ThumbNailVideo
         {
             get { return _thumbNailVideo; }
-            set { SetValue(ref _thumbNailVideo, value); }
+            // Set after the clip's picture files are made: the details image, bound to
+            // YoutubeVideoKey, looks its picture up again.
+            set { SetValue(ref _thumbNailVideo, value); OnPropertyChanged(nameof(YoutubeVideoKey)); }
         }
 
         public string Comments
