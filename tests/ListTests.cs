@@ -11,13 +11,6 @@ namespace WhatNote.Tests
 	/// </summary>
 	public class ListTests
 	{
-		/// <summary>The titles of the list rows, in the order shown.</summary>
-		static List<string> Titles(string screen)
-		{
-			return screen.Split('\n').Where(line => line.Contains("] row: (image) | "))
-				.Select(line => line.Split(new[] { " | " }, StringSplitOptions.None)[1]).ToList();
-		}
-
 		static int Found(string filterScreen)
 		{
 			string line = filterScreen.Split('\n').First(l => l.EndsWith(" videos found", StringComparison.Ordinal));
@@ -42,11 +35,11 @@ namespace WhatNote.Tests
 				Assert.Contains("answer: Title | Last Viewed | New Videos | Date Added | Level | Rating | Date Created", dialog);
 				string byTitle = host.Do("answer Title");
 				Assert.Contains("label: Title", byTitle);
-				Assert.Equal(12, Titles(byTitle).Count);
-				AssertSorted(Titles(byTitle), ascending: false);
+				Assert.Equal(12, TestDevice.Titles(byTitle).Count);
+				AssertSorted(TestDevice.Titles(byTitle), ascending: false);
 				string reversed = host.Do("tap Decending");
 				Assert.Contains("label: Ascending", reversed);
-				AssertSorted(Titles(reversed), ascending: true);
+				AssertSorted(TestDevice.Titles(reversed), ascending: true);
 			}
 			finally
 			{
@@ -59,8 +52,8 @@ namespace WhatNote.Tests
 				string list = host.Do("tap Got it");
 				Assert.Contains("label: Title", list);
 				Assert.Contains("label: Ascending", list);
-				Assert.Equal(12, Titles(list).Count);
-				AssertSorted(Titles(list), ascending: true);
+				Assert.Equal(12, TestDevice.Titles(list).Count);
+				AssertSorted(TestDevice.Titles(list), ascending: true);
 				Assert.Empty(host.Errors);
 			}
 			finally
@@ -84,10 +77,10 @@ namespace WhatNote.Tests
 				// One tag, then a second adds its clips.
 				Assert.Equal(5, Found(host.Do("toggle Beginner")));
 				Assert.Equal(new[] { "Alto Sax Long Tones", "Guitar Open Chords", "Piano Basics Lesson One", "Ukulele First Song", "Violin Bow Hold" },
-					Titles(host.Do("back")).OrderBy(t => t));
+					TestDevice.Titles(host.Do("back")).OrderBy(t => t));
 				host.Do("menu");
 				Assert.Equal(7, Found(host.Do("toggle Classical")));
-				List<string> rows = Titles(host.Do("back"));
+				List<string> rows = TestDevice.Titles(host.Do("back"));
 				Assert.Equal(7, rows.Count);
 				Assert.Contains("Moonlight Sonata Slow Tutorial", rows);
 				Assert.Contains("Vivaldi Spring Excerpt", rows);
@@ -95,15 +88,15 @@ namespace WhatNote.Tests
 				// Part of a title (any case), then a key, then a mode narrow it further.
 				host.Do("menu");
 				Assert.Equal(1, Found(host.Do("type 1 SPRING")));
-				Assert.Equal(new[] { "Vivaldi Spring Excerpt" }, Titles(host.Do("back")));
+				Assert.Equal(new[] { "Vivaldi Spring Excerpt" }, TestDevice.Titles(host.Do("back")));
 				host.Do("menu");
 				Assert.Equal(6, Found(host.Do("type 1 S")));
 				Assert.Equal(1, Found(host.Do("pick 2 Db")));
-				Assert.Equal(new[] { "Moonlight Sonata Slow Tutorial" }, Titles(host.Do("back")));
+				Assert.Equal(new[] { "Moonlight Sonata Slow Tutorial" }, TestDevice.Titles(host.Do("back")));
 				host.Do("menu");
 				host.Do("pick 2 any key");
 				Assert.Equal(5, Found(host.Do("pick 3 major")));
-				Assert.Equal(5, Titles(host.Do("back")).Count);
+				Assert.Equal(5, TestDevice.Titles(host.Do("back")).Count);
 
 				// Everything off shows every clip again.
 				host.Do("menu");
@@ -111,7 +104,7 @@ namespace WhatNote.Tests
 				host.Do("pick 3 any mode");
 				host.Do("toggle Beginner");
 				Assert.Equal(12, Found(host.Do("toggle Classical")));
-				Assert.Equal(12, Titles(host.Do("back")).Count);
+				Assert.Equal(12, TestDevice.Titles(host.Do("back")).Count);
 				Assert.Empty(host.Errors);
 			}
 			finally
@@ -133,11 +126,11 @@ namespace WhatNote.Tests
 				Assert.Equal(11, list.Split('\n').Count(l => l.Contains("row: (image)") && l.EndsWith("| (newentry.png)", StringComparison.Ordinal)));
 
 				host.Do("tap LastViewed");
-				List<string> titles = Titles(host.Do("answer New Videos"));
+				List<string> titles = TestDevice.Titles(host.Do("answer New Videos"));
 				Assert.Contains("label: New", host.Screen);
 				Assert.Equal(12, titles.Count);
 				Assert.Equal("Blues Piano Left Hand", titles.Last());
-				Assert.Equal("Blues Piano Left Hand", Titles(host.Do("tap Decending")).First());
+				Assert.Equal("Blues Piano Left Hand", TestDevice.Titles(host.Do("tap Decending")).First());
 				Assert.Empty(host.Errors);
 			}
 			finally

@@ -16,8 +16,6 @@ namespace WhatNote.Tests
 	{
 		const string Product = "unlimited_amount_of_video_clips";
 
-		static int Rows(string screen) => screen.Split('\n').Count(l => l.Contains("] row: (image) | "));
-
 		/// <summary>A playlist file of 8 more clips: with the 12 preloaded ones the list holds 20.</summary>
 		static string EightClipsList()
 		{
@@ -114,7 +112,7 @@ namespace WhatNote.Tests
 			try
 			{
 				host.Do("intent view " + EightClipsList());
-				Assert.Equal(20, Rows(host.Do("answer OK")));
+				Assert.Equal(20, TestDevice.Titles(host.Do("answer OK")).Count);
 				// Within the first month a clip may be added beyond 20.
 				Assert.Contains("== VideoDetailsPage", host.Do("tap New"));
 				host.Do("back");
@@ -137,12 +135,12 @@ namespace WhatNote.Tests
 				Assert.DoesNotContain("alert", list);
 
 				host.Do("tap Settings");
-				Assert.Equal(20, Rows(host.Do("answer Buy")));
+				Assert.Equal(20, TestDevice.Titles(host.Do("answer Buy")).Count);
 
 				Assert.Contains("Your first month is over", host.Do("intent view " + oneMore));
 				host.Do("answer Yes");
 				Assert.Contains("Your first month is over", host.Do("intent send https://www.youtube.com/watch?v=sHaReDLink1"));
-				Assert.Equal(20, Rows(host.Do("answer Not right now")));
+				Assert.Equal(20, TestDevice.Titles(host.Do("answer Not right now")).Count);
 				Assert.Contains("20 videos found", host.Do("menu"));
 				Assert.Empty(host.Errors);
 			}
@@ -164,7 +162,7 @@ namespace WhatNote.Tests
 					Assert.DoesNotContain("Buy", host.Do("tap Settings"));
 					host.Do("answer Cancel");
 					host.Do("intent view " + EightClipsList());
-					Assert.Equal(20, Rows(host.Do("answer OK")));
+					Assert.Equal(20, TestDevice.Titles(host.Do("answer OK")).Count);
 				}
 				finally
 				{

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Android.Host;
 
 namespace WhatNote.Tests
@@ -22,6 +24,13 @@ namespace WhatNote.Tests
 			host.Do("tap Got it");
 			host.Do("tap preload");
 			return host;
+		}
+
+		/// <summary>The titles of the list page's rows, in the order shown.</summary>
+		public static List<string> Titles(string screen)
+		{
+			return screen.Split('\n').Where(line => line.Contains("] row: (image) | "))
+				.Select(line => line.Split(new[] { " | " }, StringSplitOptions.None)[1]).ToList();
 		}
 	}
 }
