@@ -67,13 +67,15 @@ namespace MelroLix
         {
             if (!string.IsNullOrEmpty(videoPath))
             {
-                if (imageType == ImageType.Preview && File.Exists(GetFilePath(videoPath, UNSAVED_ID, imageType)))
+                string unsavedFile = GetFilePath(videoPath, UNSAVED_ID, imageType);
+                if (imageType == ImageType.Preview && File.Exists(unsavedFile))
                 {
-                    return Task.FromResult(GetFilePath(videoPath, UNSAVED_ID, imageType));
+                    return Task.FromResult(unsavedFile);
                 }
-                if (File.Exists(GetFilePath(videoPath, videoId, imageType)))
+                string file = GetFilePath(videoPath, videoId, imageType);
+                if (File.Exists(file))
                 {
-                    return Task.FromResult(GetFilePath(videoPath, videoId, imageType));
+                    return Task.FromResult(file);
                 }
             }
             return Task.FromResult(NoVideoResource);
