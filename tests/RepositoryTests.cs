@@ -39,7 +39,7 @@ namespace WhatNote.Tests
 		}
 
 		[Fact]
-		public async Task AddingClipsWithTagNamesCreatesEachTagOnceAndLinksIt()
+		public async Task AddingClipsWithTagNamesOrIdsCreatesEachTagOnceAndLinksIt()
 		{
 			var repo = NewRepository();
 			int first = await repo.AddNewMoveAsync(Clip("Blues", "https://youtu.be/aaaaaaaaaaa"), new List<string> { "Piano", "Blues" });
@@ -51,6 +51,10 @@ namespace WhatNote.Tests
 			Assert.Equal(new[] { "Jazz", "Piano" }, await TagNames(repo, second));
 			int piano = await repo.CheckIfTagExists("Piano");
 			Assert.Equal(2, await repo.GetUsedTagsCountAsync(piano));
+
+			int third = await repo.AddNewMoveAsync(Clip("Ballad", "https://youtu.be/ccccccccccc"), new List<int> { piano, await repo.AddNewTagAsync("Ballad") });
+			Assert.Equal(new[] { "Ballad", "Piano" }, await TagNames(repo, third));
+			Assert.Equal(new[] { "Blues", "Piano" }, await TagNames(repo, first));
 		}
 
 		[Fact]
@@ -73,6 +77,8 @@ namespace WhatNote.Tests
 			Assert.Equal(new[] { "Sax Solo" }, await titles(new List<int> { piano, sax }, "Solo", -1, -1));
 			Assert.Equal(new[] { "Piano Blues", "Sax Solo" }, await titles(new List<int> { piano, sax }, null, 1, -1));
 			Assert.Equal(new[] { "Piano Etude" }, await titles(new List<int> { piano }, null, -1, 2));
+			Assert.Equal(new[] { "Piano Blues", "Sax Solo" }, await titles(new List<int>(), null, 1, -1));
+			Assert.Equal(new[] { "Sax Solo" }, await titles(new List<int>(), "Solo", -1, 2));
 		}
 
 		[Fact]

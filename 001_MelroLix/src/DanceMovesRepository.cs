@@ -263,7 +263,12 @@ namespace MelroLix
             }
             else
             {
-                if (searchString == null)
+                if (selectedTags.Count == 0)
+                {
+                    // Key or mode alone filters every video; the tag join below needs a tag.
+                    stringQuery = searchString == null ? "SELECT T1.* FROM TblVideos T1 WHERE 1 = 1" : "SELECT T1.* FROM TblVideos T1 WHERE Title LIKE ?";
+                }
+                else if (searchString == null)
                 {
                     // DISTINCT is needed because the join gives one row per matching tag. Without
                     // it, a video carrying two selected tags would appear twice.
@@ -277,7 +282,7 @@ namespace MelroLix
                 if (selectedKeyOfVideo != -1)
                 {
                     // Key is quoted because it is an SQL keyword. Key and mode are appended as
-                    // integers, and only in the tag-joined branch.
+                    // integers.
                     stringQuery += " AND \"Key\" = " + selectedKeyOfVideo.ToString();
                 }
 
@@ -327,7 +332,7 @@ namespace MelroLix
         }
 
         /// <summary>
-        /// The value returned by InsertAsync is used directly as the video id in every link row.
+        /// InsertAsync answers the number of rows added; the new video's id is the key it sets.
         /// </summary>
         public async Task<int> AddNewMoveAsync(TblVideos newVideo, List<int> videoTagIds)
         {
@@ -337,7 +342,8 @@ namespace MelroLix
             {
                 result = 0;
                 TblVideos_Tags videoTag;
-                result = await dbConn.InsertAsync(newVideo);
+                await dbConn.InsertAsync(newVideo);
+                result = newVideo.Id;
                 foreach (int tagId in videoTagIds)
                 {
                     videoTag = new TblVideos_Tags();
@@ -351,13 +357,14 @@ namespace MelroLix
 
         /// <summary>
         /// Each tag name is looked up, and created when missing, before it is linked. No link rows
-        /// are written unless the insert returned a value above zero.
+        /// are written unless the inserted video got an id above zero.
         /// </summary>
         public async Task<int> AddNewMoveAsync(TblVideos newVideo, List<string> tagNames, bool overwrite = false)
         {
             {
                 TblVideos_Tags videoTag;
-                int videoId = await dbConn.InsertAsync(newVideo);
+                await dbConn.InsertAsync(newVideo);
+                int videoId = newVideo.Id;
                 // Every name in tagNames produces one link row, so a name given twice links the
                 // same tag twice.
                 if (videoId > 0)
@@ -392,7 +399,8 @@ namespace MelroLix
             using (var releaser = await Locker.LockAsync())
             {
                 TblTags newTag = new TblTags { Name = name };
-                result = await dbConn.InsertAsync(newTag);
+                await dbConn.InsertAsync(newTag);
+                result = newTag.Id;
             }
             return result;
         }

@@ -1,7 +1,7 @@
 // Stand-in for SQLite.Net-PCL's SQLite.Net.Async: SQLiteAsyncConnection and AsyncTableQuery. Each call
 // opens a connection from the factory, runs at once under one lock and returns a finished task, so
-// nothing waits on another thread. InsertAsync answers the new row's id (and sets the object's
-// autoincrement key); Where filters in memory with the compiled predicate.
+// nothing waits on another thread. InsertAsync answers the number of rows added, as SQLite.Net
+// does, and sets the object's autoincrement key; Where filters in memory with the compiled predicate.
 using System;
 using System.Collections.Generic;
 using System.Linq;

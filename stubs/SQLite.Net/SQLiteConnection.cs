@@ -59,7 +59,7 @@ namespace SQLite.Net
 		{
 			var map = TableMapping.Get(obj.GetType());
 			var columns = map.Columns.Where(c => !c.AutoInc).ToArray();
-			Execute(columns.Length == 0
+			int rows = Execute(columns.Length == 0
 				? "insert into \"" + map.TableName + "\" default values"
 				: "insert into \"" + map.TableName + "\" (" + string.Join(", ", columns.Select(c => "\"" + c.Name + "\"")) + ") values (" + string.Join(", ", columns.Select(c => "?")) + ")",
 				columns.Select(c => c.Prop.GetValue(obj)).ToArray());
@@ -68,7 +68,7 @@ namespace SQLite.Net
 			{
 				map.PK.Prop.SetValue(obj, FromDb(id, map.PK.Prop.PropertyType));
 			}
-			return (int)id;
+			return rows;
 		}
 
 		internal int Update(object obj)
