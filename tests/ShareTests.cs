@@ -136,6 +136,10 @@ namespace WhatNote.Tests
 				Assert.Contains("share 12 videos, online videos only", host.Do("tap Send"));
 				host.Do("answer CANCEL");
 
+				// The backup holds every clip, also while the list shows only some.
+				host.Do("menu");
+				host.Do("type 1 salsa");
+				Assert.Single(TestDevice.Titles(host.Do("back")));
 				host.Do("tap Settings");
 				string backup = host.Do("answer Backup");
 				Assert.Contains("Backing up your videos", backup);

@@ -240,18 +240,20 @@ namespace MelroLix
 				await NewVideo (defaultVideo);
 			} else if (!String.IsNullOrEmpty (playlistURL)) {
 				if (await LimitationReached ()) return;
-				var httpClient = new HttpClient ();
+				using var httpClient = new HttpClient ();
 				// Ten seconds. A timeout ends in the catch below, which shows the connection
 				// alert.
 				httpClient.Timeout = TimeSpan.FromMilliseconds (10000);
 
+				BusyPage m = null;
 				try {
 					HttpResponseMessage response;
 					string content;
 
-					if (playlistURL.Contains ("http://")) {
+					if (VideoPath.IsInternetSource (playlistURL)) {
 						response = await httpClient.GetAsync (new Uri(playlistURL));
 						content = response.Content.ReadAsStringAsync().Result;
+						response.Dispose ();
 					} else {
 						content = null;
 					}
@@ -259,7 +261,7 @@ namespace MelroLix
 					if (String.IsNullOrEmpty (content)) {
 						await DisplayAlert ("Playlist not found", "Looks like this playlist has been removed. Check with your playlist provider", "OK");
 					} else  if (content.StartsWith("<?xml")) {
-						BusyPage m = await BusyOn ("... importing list ...");
+						m = await BusyOn ("... importing list ...");
 						count = await App.DanceMovesRepo.FillDBContent (content);
 						newSet.ConsolidateVideoThumbnails ();
 						await DisplayImportedResult (count);
@@ -270,7 +272,13 @@ namespace MelroLix
 					}
 				} catch (Exception ex) {
 					object detail = ex;
-					await DisplayAlert ("Timeout", "Probably internet issues. Check your connection and try again.", "OK");
+					if (m != null) {
+						// The list came but its import failed.
+						await BusyOff ();
+						await DisplayAlert ("Can't import Playlist", "This playlist is not supported or has been removed. Check with your playlist provider", "OK");
+					} else {
+						await DisplayAlert ("Timeout", "Probably internet issues. Check your connection and try again.", "OK");
+					}
 				}
 			}
 
@@ -756,7 +764,7 @@ namespace MelroLix
 		{
 			BusyIndicator.IsVisible = true;
 			List<int> idList = new List<int> ();
-			foreach (var item in DanceMovesList) {
+			foreach (var item in await App.DanceMovesRepo.GetFilteredMovesAsync ()) {
 					idList.Add (item.Id);
 			}
 
@@ -805,7 +813,7 @@ namespace MelroLix
 			}
 
 			string selectedQuality = await DisplayActionSheet ("Current Video Quality = " + selected, "Cancel", null, new string[]{"Best", "1080", "720", "480", "360", "240"});
-			if (selectedQuality != "Cancel") {
+			if (selectedQuality != "Cancel" && selectedQuality != null) {
 				if (selectedQuality == "Best") {
 					// "Best" is stored as 10000 so it can go through the same Int16 conversion as
 					// the numeric choices.
