@@ -27,6 +27,7 @@ namespace WhatNote.Tests
 			using (var jpeg = image.Encode(SKEncodedImageFormat.Jpeg, 90))
 			{
 				server.Add("thumb.jpg", "image/jpeg", jpeg.ToArray());
+				server.Add("thumb2.jpg", "image/jpeg", jpeg.ToArray());
 			}
 			return server;
 		}
@@ -79,6 +80,19 @@ namespace WhatNote.Tests
 					Assert.Contains("== alert: You are about to add a new video ==", host.Do("back"));
 					string row = host.Do("answer ADD").Split('\n').Single(l => l.Contains("| My Salsa |"));
 					Assert.Empty(Files("_-1_preview.jpg"));
+					Assert.Contains("(" + Files("_thumbnail.jpg").Single() + ")", row);
+
+					// The same link imported again with only a new picture: a change to be saved.
+					server.Add("youtube.com/watch?v=abcdefghijk", "text/html", "<html><head>\n<meta itemprop=\"name\" content=\"Salsa Basic Step\">\n" +
+						"<meta itemprop=\"datePublished\" content=\"2016-03-05\">\n<link itemprop=\"thumbnailUrl\" href=\"" + server.Url("thumb2.jpg") + "\">\n" +
+						"</head><body>\n<p id=\"eow-description\">Learn the basic step.</p>\n</body></html>");
+					host.Do("tap My Salsa");
+					host.Do("tap import");
+					Assert.Contains("[2] web: " + link, host.Do("answer YouTube"));
+					host.Do("tap import video");
+					host.Do("answer NO");
+					Assert.Contains("== action sheet: Saving Video ==", host.Do("back"));
+					row = host.Do("answer save to current video").Split('\n').Single(l => l.Contains("| My Salsa |"));
 					Assert.Contains("(" + Files("_thumbnail.jpg").Single() + ")", row);
 					Assert.Empty(host.Errors);
 				}

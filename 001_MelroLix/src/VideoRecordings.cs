@@ -59,12 +59,9 @@ namespace MelroLix
                             // lets remove those thumbnails
                             await RemoveVideoLeftOvers(_originalVideo, _currentVideo.Id, true);
                         }
-                        else
-                        {
-                            // Only a different video marks the record as changed here; a new
-                            // thumbnail on the same video does not.
-                            _currentVideo.NeedsUpdate = true;
-                        }
+                        // A different video or a new thumbnail on the same video marks the record
+                        // as changed.
+                        _currentVideo.NeedsUpdate = true;
 
                         // Download a new thumbnails
                         await thumbnails.CreateThumbNails(filePath, videoID, picPosition, thumbNailSource, force, false);
