@@ -93,13 +93,16 @@ namespace WhatNote.Tests
 				host.Do("tap Moonlight Sonata Slow Tutorial");
 				Assert.Contains("Classical", TagLine(host.Screen));
 				host.Do("tap Tags");
+				host.Do("toggle Jazz");
 				host.Do("hold Classical");
 				Assert.Contains("== alert: Tag is still used by at least one video ==", host.Do("answer Delete"));
 				string tags = host.Do("answer OK");
 				Assert.Contains("row: (off) | Classical | (0)", tags);
+				Assert.Contains("row: (on) | Jazz | (1)", tags);
 
 				string details = host.Do("back");
 				Assert.DoesNotContain("Classical", TagLine(details));
+				Assert.Contains("Jazz", TagLine(details));
 				string list = host.Do("back");
 				Assert.Contains("== VideoListPage ==", list);
 				Assert.Contains("| Classical | (0)", host.Do("menu"));

@@ -15,8 +15,8 @@ namespace MelroLix
         /// </summary>
         private bool _needsDBUpdate;
 		/// <summary>
-		/// Snapshot of the video's tags taken once when the page is built; later list rebuilds
-		/// compare against this copy, so switch states are not re-read from the repository.
+		/// Snapshot of the video's tags taken once when the page is built; the list's switches
+		/// start from this copy.
 		/// </summary>
 		List<TblTags> _currentMoveTagsList = Pages.Details.GetAllTags();
 		public IList<DanceTagsListEntry> TagsList { get; set; }
@@ -26,9 +26,6 @@ namespace MelroLix
 			this.Title = "Edit Tags";
             InitializeComponent ();
             InitializeTagList();
-            // Reset after InitializeTagList because setting up bound switches and entries can
-            // raise change events that set the flag.
-            _needsDBUpdate = false;
         }
 
         /// <summary>
@@ -55,7 +52,11 @@ namespace MelroLix
             await App.DanceMovesRepo.DeleteTagAsync(_TagId);
             _currentMoveTagsList.RemoveAll(tag => tag.Id == _TagId);
 
-            await InitializeTagList();
+            // Only the deleted tag's row changes, so the unsaved switches and names of the others
+            // stay.
+            var deleted = FindTag(_TagId);
+            deleted.SwitchOn = false;
+            deleted.UsedCount = 0;
 
             // Other pages cache tag lists, so they are rebuilt after the delete to avoid showing
             // the removed tag.
@@ -91,6 +92,8 @@ namespace MelroLix
 
         async void OnAddNewTag(object sender, EventArgs e)
         {
+            if (string.IsNullOrWhiteSpace(entryNewTag.Text))
+                return;
             //check if the name already is in the tags list
             var _found = await App.DanceMovesRepo.CheckIfTagExists(entryNewTag.Text);
             // A negative result means no tag with this name exists yet.
@@ -214,7 +217,9 @@ namespace MelroLix
             }
 
             tagsList.ItemsSource = TagsList;
-
+            // Reset once the list is built and bound, because setting up bound switches and entries
+            // can raise change events that set the flag.
+            _needsDBUpdate = false;
         }
     }
 }
