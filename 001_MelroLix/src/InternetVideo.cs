@@ -26,9 +26,10 @@ namespace MelroLix
                 try
                 {
                     // fetch data from the web.
-                    var httpClient = new HttpClient();
+                    using var httpClient = new HttpClient();
                     httpClient.Timeout = TimeSpan.FromMilliseconds(10000);
                     HttpResponseMessage htmlContent = await httpClient.GetAsync(new Uri(youtubeUrl));
+                    htmlContent.EnsureSuccessStatusCode();
                     // The page is entity-decoded once up front, so the patterns below match plain
                     // quotes and brackets.
                     var decodedString = PCLWebUtility.WebUtility.HtmlDecode(htmlContent.Content.ReadAsStringAsync().Result);
@@ -83,7 +84,6 @@ namespace MelroLix
 
                     currentVideo.DateAdded = DateTime.Now;
                     currentVideo.LastViewed = DateTime.Now;
-                    httpClient = null; // IDisposable
                     return true;
                 }
                 catch (Exception ex)
@@ -101,18 +101,16 @@ namespace MelroLix
         /// </summary>
         static public async Task<byte[]> GetVideoThumbNail(string thumbNailLink)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             client.Timeout = TimeSpan.FromMilliseconds(30000);
             try
             {
                 byte[] img = await client.GetByteArrayAsync(thumbNailLink);
-                client = null; // IDisposable
                 return(img);
               
             }
             catch(Exception)
             {
-                client = null; // IDisposable
                 return(null);
             }
         }

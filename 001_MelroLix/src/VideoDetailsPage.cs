@@ -323,8 +323,8 @@ namespace MelroLix
                     if (Pages.Details != null)
                     {
                         Pages.Details.PreviewImageStatus(true);
+                        await Pages.Details.OnNewThumbNails(_currentVideo.YoutubeVideoKey, _currentVideo.Id,newSnapShot);
                     }
-                    await Pages.Details.OnNewThumbNails(_currentVideo.YoutubeVideoKey, _currentVideo.Id,newSnapShot);
                     didTakeSnapShot = true;
                 }
                 // Always clears the preview busy state, whether or not a snapshot came back.

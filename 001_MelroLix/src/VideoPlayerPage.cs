@@ -1051,11 +1051,14 @@ namespace MelroLix
 
 		protected override void OnDisappearing ()
 		{
-			//this is called when exiting the video player
+			//this is called when exiting the video player, also by the back action
 
 			base.OnDisappearing ();
 
 			_wsVideoView.Stop ();
+			if (null != _playPositionTimer) {
+				_playPositionTimer.StopTimer ();
+			}
 		}
 
 	}

@@ -16,9 +16,10 @@ namespace MelroLix
             Stream stream = Method.ExecuteMethod<Stream>(() => App.ProductBaseContexInstance.GetAssembly().GetManifestResourceStream(App.ProductBaseContexInstance.GetProductName() + ".Resources.WhatsNewBlob.html"),
                 ".Pages.WhatsNew constructor", false);
 
-            StreamReader reader = new StreamReader(stream);
-            string text = reader.ReadToEnd();
-            WhatsNewBlob.Source = new HtmlWebViewSource { Html = text };
+            using (StreamReader reader = new StreamReader(stream))
+            {
+                WhatsNewBlob.Source = new HtmlWebViewSource { Html = reader.ReadToEnd() };
+            }
         }
 
         private void OnDone(object sender, EventArgs e)
