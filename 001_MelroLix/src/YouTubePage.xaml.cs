@@ -58,7 +58,7 @@ namespace MelroLix
                 await DisplayAlert("Couldn't detect link", "probably no video selected. Try again.", "OK");
             }
 
-            // Pops every page on the stack, not just this one, so the user returns to the root.
+            // Pops this page: a page off the stack sees an empty NavigationStack, so the loop ends.
             while (Navigation.NavigationStack.Count > 0)
             {
                 await Navigation.PopAsync(true);       // when user opens another App from our APP's link.

@@ -62,7 +62,8 @@ namespace WhatNote
 
 		public async Task CloseAllPopUps()
 		{
-			// Pops until the stack is empty, which also pops the root page itself.
+			// Pops the pages above this one, then this one: a page off the stack sees an empty
+			// NavigationStack, so the loop ends there and the root page stays.
 			while (Navigation.NavigationStack.Count > 0) 
 			{
 				await Navigation.PopAsync ();
