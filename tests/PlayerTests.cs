@@ -81,6 +81,11 @@ namespace WhatNote.Tests
 				Assert.Contains("[13] range left: 32768 (0..131072)", range);
 				Assert.Contains("[14] range right: 98304 (0..131072)", range);
 				host.Do("tap close");
+
+				// A video that can't be prepared says so and closes the player.
+				File.WriteAllBytes(video, new byte[16]);
+				Assert.Contains("== alert: Can't play video ==", host.Do("tap 8"));
+				Assert.Contains("== VideoDetailsPage ==", host.Do("answer OK"));
 				Assert.Empty(host.Errors);
 			}
 			finally
@@ -109,6 +114,9 @@ namespace WhatNote.Tests
 				try
 				{
 					host.Do("tap New");
+					((Android.Content.ClipboardManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.ClipboardService)).PrimaryClip = null;
+					host.Do("tap import");
+					Assert.DoesNotContain("== alert", host.Do("answer Clipboard"));
 					host.Do("clip " + link);
 					host.Do("tap import");
 					Assert.Contains("[5] entry: Salsa Basic Step", host.Do("answer Clipboard"));

@@ -77,8 +77,12 @@ namespace MelroLix.Droid
             ClipboardManager clipboard = (ClipboardManager)Forms.Context.GetSystemService(Context.ClipboardService);
 
             ClipData clip = clipboard.PrimaryClip;
-            // PrimaryClip is null when the clipboard is empty, and this call then throws; only the
+            // PrimaryClip is null when the clipboard is empty: there is no text then. Only the
             // first item is read.
+            if (clip == null)
+            {
+                return null;
+            }
             ClipData.Item item = clip.GetItemAt(0);
 
             // Text is null for items that hold only a URI or an intent.
@@ -242,6 +246,7 @@ namespace MelroLix.Droid
             catch (Exception e)
             {
                 Console.WriteLine("GetVideoThumbNailFromVideo failed: {0}", e.Message);
+                retriever.Release();
                 return null;
             }
 
@@ -257,6 +262,7 @@ namespace MelroLix.Droid
             // GetFrameAtTime() is a performance issue. Test with OnePlus 3T has shown 300-600 miliseconds.
 
             Bitmap retrivedBitmap = await Task.Run(() => retriever.GetFrameAtTime(capturePositionMs * 1000, Option.Closest)); // time in microseconds
+            retriever.Release();
 
             if (retrivedBitmap != null)
             {
@@ -571,9 +577,8 @@ namespace MelroLix.Droid
                 _mediaPlayer.Release();
             }
 
-            // Returning false leaves the SurfaceTexture to be released by the caller rather than
-            // by the TextureView.
-            return false;
+            // Returning true has the TextureView release the SurfaceTexture the player drew into.
+            return true;
         }
 
         public void OnSurfaceTextureSizeChanged(SurfaceTexture surface, int width, int height)
@@ -639,8 +644,8 @@ namespace MelroLix.Droid
             if (muted)
             {
                 AudioManager audioManager = (AudioManager)(this.Context.GetSystemService(Context.AudioService));
-                // Stores the current stream volume minus one, floored at 0, for the unmute gain
-                // calculation; unmuting without an earlier mute uses zeros for both fields.
+                // Stores the current stream volume minus one, floored at 0, and its maximum. Muting
+                // and unmuting set only the player's gain; the stream volume stays as it was.
                 _originalVolume = audioManager.GetStreamVolume(Android.Media.Stream.Music) - 1;
                 if (_originalVolume < 0)
                 {
@@ -652,12 +657,9 @@ namespace MelroLix.Droid
             }
             else
             {
-                // Maps the saved stream volume onto a logarithmic player gain. With max 15 and
-                // saved volume 9 (stream 10 minus 1): log(6)/log(15) is about 0.66, so gain is
-                // about 0.34. A saved volume of 0 gives log(15)/log(15) = 1 and gain 0; a max
-                // volume of 1 divides by log(1) = 0.
-                float log1 = (float)(Math.Log(_maxVolume - _originalVolume) / Math.Log(_maxVolume));
-                _mediaPlayer.SetVolume(1 - log1, 1 - log1);
+                // The player's gain scales the stream volume, which muting left alone, so full gain
+                // gives back the sound as it was.
+                _mediaPlayer.SetVolume(1, 1);
             }
         }
         private void PauseVideo()
@@ -698,6 +700,7 @@ namespace MelroLix.Droid
                     catch (Exception exc)
                     {
                         System.Console.WriteLine("Starting Video failed: {0}", exc.Message);
+                        _ws.ErrorOccured("Couldn't load video.");
                     }
 
                 });
@@ -939,7 +942,8 @@ namespace MelroLix.Droid
                 this.Navigated(formsWebView, nav);
             }
 
-            return base.ShouldInterceptRequest(view, request);
+            // Not base: it asks the string overload above, which would raise Navigated again.
+            return null;
         }
         public override void OnPageFinished(Android.Webkit.WebView view, string url)
         {

@@ -40,8 +40,9 @@ namespace MelroLix.Droid
                 // Show all intents (chooser)
                 Xamarin.Forms.Forms.Context.StartActivity(Intent.CreateChooser(emailIntent, "Choose an App"));
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
+                Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Sharing failed", e.Message, "OK");
             }
         }
     }

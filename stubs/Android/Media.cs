@@ -62,6 +62,10 @@ namespace Android.Media
 		{
 			return null;
 		}
+
+		public void Release()
+		{
+		}
 	}
 
 	public class MediaPlayer : Java.Lang.Object
