@@ -196,6 +196,14 @@ namespace WhatNote.Tests
 			{
 				Assert.Contains("| Piano | (3)", host.Do("menu"));
 				host.Do("back");
+
+				// Kept after all: its unsaved edit is offered for saving.
+				host.Do("tap Piano Basics Lesson One");
+				host.Do("type 5 Piano Basics");
+				host.Do("tap Remove");
+				Assert.Contains("== action sheet: Saving Video ==", host.Do("answer no"));
+				host.Do("answer discard changes and close");
+
 				host.Do("tap Piano Basics Lesson One");
 				Assert.Contains("== alert: remove video ==", host.Do("tap Remove"));
 				Assert.Null(Row(host.Do("answer yes"), "Piano Basics Lesson One"));

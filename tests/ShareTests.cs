@@ -77,6 +77,10 @@ namespace WhatNote.Tests
 					Assert.Contains("== VideoListPage", list);
 					Assert.Contains("You are about to add a new video", list);
 					Assert.Contains("Shared Bossa Nova Groove", host.Do("answer ADD"));
+
+					// A link whose page is gone says so and leaves the new clip open.
+					Assert.Contains("== alert: Import video failed ==", host.Do("intent send " + server.Url("youtube.com/watch?v=goneVideo01")));
+					Assert.Contains("== VideoDetailsPage ==", host.Do("answer OK"));
 					Assert.Empty(host.Errors);
 				}
 				finally

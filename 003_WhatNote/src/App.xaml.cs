@@ -21,8 +21,8 @@ namespace WhatNote
             InAppBilling = inAppBilling;
             MediaPicker = mediaPicker;
 
-            // Any exception during setup is swallowed, so MainPage can stay unset if an earlier
-            // step throws.
+            // An exception during setup ends the start with its cause, rather than leaving the app
+            // without a main page.
             try
             {
                 MelroLix.App.ProductBaseContexInstance = new ProductContext();
@@ -48,8 +48,9 @@ namespace WhatNote
                 MainPage = (MasterDetailPage)Pages.MasterDetail;
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                throw new Exception("Starting the app failed", e);
             }
         }
 

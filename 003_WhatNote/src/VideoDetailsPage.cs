@@ -146,12 +146,13 @@ namespace WhatNote
 							await OnNewVideo (CurrentVideo.YoutubeVideoKey,  CurrentVideo.ThumbNailVideo);
 						}
 						CurrentVideo.NeedsUpdate = true;
-						// The busy page is popped only on success; when the retrieval throws, it
-						// is wrapped and rethrown and the modal stays up.
 						await Navigation.PopModalAsync (false);
 					}
 					catch (Exception e) 
 					{	
+						// The busy page goes and the user is told before the error is passed on.
+						await Navigation.PopModalAsync (false);
+						await DisplayAlert ("Import video failed", "probably internet issues. Try again later.", "OK");
 						throw new Exception ("Retrieving video link failed", e);
 					}
 				}
@@ -259,6 +260,11 @@ namespace WhatNote
 				{
 					path =  file.AlbumPath;
 				}
+				else
+				{
+					path = file.Path;
+				}
+				file.Dispose ();
 
 				await UpdateVideoTitleIfNecessary(path);
 				await VideoRecordings.AddVideoRecording(path,CurrentVideo.Id,0,string.Empty,true);
@@ -415,9 +421,6 @@ namespace WhatNote
 		async void OnRemove(object sender, EventArgs e)
 		{	
 			var remove = false;
-			// Cleared before asking, so leaving through PopAsync below does not prompt to save a
-			// video that may be deleted.
-			CurrentDanceMove.NeedsUpdate = false;
 			// Unsaved videos (Id -1) have nothing to delete; the page is popped either way.
 			if (CurrentDanceMove.Id > 0)
 			{
@@ -432,6 +435,12 @@ namespace WhatNote
 					await VideoRecordings.RemoveVideoLeftOvers (CurrentDanceMove.YoutubeVideoKey,CurrentDanceMove.Id,false);
 					await VideoRecordings.Done ();
 				}
+			}
+			// Cleared unless a stored video is kept, so leaving through PopAsync below asks to save
+			// only the edits of a video the user kept.
+			if (remove == true || CurrentDanceMove.Id <= 0)
+			{
+				CurrentDanceMove.NeedsUpdate = false;
 			}
 			await Navigation.PopAsync();
 		}
@@ -467,6 +476,7 @@ namespace WhatNote
 			} 
 			catch (Exception ) 
 			{
+				await DisplayAlert ("Import video failed", "probably internet issues. Try again later.", "OK");
 			}
 
 			// The busy page is popped after the try, so it closes even when fetching the link
@@ -551,8 +561,8 @@ namespace WhatNote
 			VideoPlayerPage = null;
 			_youtubePage = null;
 
-			// Runs when the page returns from the tags page; if UpdateCurrentTags reports no
-			// difference, a new tags page is pushed again.
+			// Runs when the page returns from the tags page; if UpdateCurrentTags refuses the
+			// edits, a new tags page is pushed again.
 			SaveCurrentTagData ();
 		}
 
@@ -562,6 +572,7 @@ namespace WhatNote
 				var isDifferrent = await _moveDetailsTagsPage.UpdateCurrentTags ();
 
 				if (isDifferrent) {
+					_moveDetailsTagsPage = null;
 				} else {
 					_moveDetailsTagsPage = new VideoDetailsTagsPage ();
 					await Navigation.PushAsync (_moveDetailsTagsPage, true);

@@ -23,7 +23,7 @@ namespace Plugin.Media.Abstractions
 		public VideoQuality Quality { get; set; }
 	}
 
-	public class MediaFile
+	public class MediaFile : System.IDisposable
 	{
 		public MediaFile(string path, string albumPath)
 		{
@@ -37,6 +37,10 @@ namespace Plugin.Media.Abstractions
 		/// The file in the phone's album; null unless the options asked to save it there.
 		/// </summary>
 		public string AlbumPath { get; }
+
+		public void Dispose()
+		{
+		}
 	}
 }
 
