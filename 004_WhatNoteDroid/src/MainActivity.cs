@@ -82,7 +82,11 @@ namespace WhatNote.Droid
       else if (intent.Type != null && intent.Type.StartsWith("video/"))
         AppIntents.SetVideoFile(GetRealPathFromURI(intent.Data));
       else
-        AppIntents.SetFileString(System.IO.File.ReadAllText(GetRealPathFromURI(intent.Data)));
+      {
+        string path = GetRealPathFromURI(intent.Data);
+        if (path != null)
+          AppIntents.SetFileString(System.IO.File.ReadAllText(path));
+      }
     }
 
     protected override void OnResume()
@@ -128,16 +132,17 @@ namespace WhatNote.Droid
 
     /// <summary>
     /// Reads the "_data" column of the first row; a URI whose provider has no such column or no
-    /// rows will not yield a path.
+    /// rows gives no path (null).
     /// </summary>
     private string GetRealPathFromURI(Android.Net.Uri uri)
     {
       string doc_path;
 
       ICursor cursor = ContentResolver.Query(uri, null, null, null, null);
-      cursor.MoveToFirst();
+      bool hasRow = cursor.MoveToFirst();
       int idx = cursor.GetColumnIndex("_data");
-      doc_path = cursor.GetString(idx);
+      doc_path = hasRow && idx >= 0 ? cursor.GetString(idx) : null;
+      cursor.Close();
 
       return doc_path;
     }    

@@ -6,6 +6,7 @@ namespace Android.Database
 		bool MoveToFirst();
 		int GetColumnIndex(string columnName);
 		string GetString(int columnIndex);
+		void Close();
 	}
 
 	internal class RowCursor : Java.Lang.Object, ICursor
@@ -34,6 +35,10 @@ namespace Android.Database
 		public string GetString(int columnIndex)
 		{
 			return _rows[_position][columnIndex];
+		}
+
+		public void Close()
+		{
 		}
 	}
 }
