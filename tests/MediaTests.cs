@@ -17,11 +17,7 @@ namespace WhatNote.Tests
 		{
 			var server = new LocalServer();
 			link = server.Url("youtube.com/watch?v=abcdefghijk");
-			server.Add("youtube.com/watch?v=abcdefghijk", "text/html",
-				"<html><head>\n<meta itemprop=\"name\" content=\"Salsa Basic Step\">\n" +
-				"<meta itemprop=\"datePublished\" content=\"2016-03-05\">\n" +
-				"<link itemprop=\"thumbnailUrl\" href=\"" + server.Url("thumb.jpg") + "\">\n" +
-				"</head><body>\n<p id=\"eow-description\">Learn the <b>basic</b> step.</p>\n</body></html>");
+			AddWatchPage(server, "thumb.jpg", "Learn the <b>basic</b> step.");
 			using (var bitmap = new SKBitmap(320, 180))
 			using (var image = SKImage.FromBitmap(bitmap))
 			using (var jpeg = image.Encode(SKEncodedImageFormat.Jpeg, 90))
@@ -30,6 +26,15 @@ namespace WhatNote.Tests
 				server.Add("thumb2.jpg", "image/jpeg", jpeg.ToArray());
 			}
 			return server;
+		}
+
+		static void AddWatchPage(LocalServer server, string thumbnail, string description)
+		{
+			server.Add("youtube.com/watch?v=abcdefghijk", "text/html",
+				"<html><head>\n<meta itemprop=\"name\" content=\"Salsa Basic Step\">\n" +
+				"<meta itemprop=\"datePublished\" content=\"2016-03-05\">\n" +
+				"<link itemprop=\"thumbnailUrl\" href=\"" + server.Url(thumbnail) + "\">\n" +
+				"</head><body>\n<p id=\"eow-description\">" + description + "</p>\n</body></html>");
 		}
 
 		static string Thumbnails => Path.Combine(Environment.GetEnvironmentVariable("WHATNOTE_DEVICE"), "files", "thumbnails");
@@ -83,9 +88,7 @@ namespace WhatNote.Tests
 					Assert.Contains("(" + Files("_thumbnail.jpg").Single() + ")", row);
 
 					// The same link imported again with only a new picture: a change to be saved.
-					server.Add("youtube.com/watch?v=abcdefghijk", "text/html", "<html><head>\n<meta itemprop=\"name\" content=\"Salsa Basic Step\">\n" +
-						"<meta itemprop=\"datePublished\" content=\"2016-03-05\">\n<link itemprop=\"thumbnailUrl\" href=\"" + server.Url("thumb2.jpg") + "\">\n" +
-						"</head><body>\n<p id=\"eow-description\">Learn the basic step.</p>\n</body></html>");
+					AddWatchPage(server, "thumb2.jpg", "Learn the basic step.");
 					host.Do("tap My Salsa");
 					host.Do("tap import");
 					Assert.Contains("[2] web: " + link, host.Do("answer YouTube"));

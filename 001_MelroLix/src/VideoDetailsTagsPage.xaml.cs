@@ -50,7 +50,6 @@ namespace MelroLix
             }
 
             await App.DanceMovesRepo.DeleteTagAsync(_TagId);
-            _currentMoveTagsList.RemoveAll(tag => tag.Id == _TagId);
 
             // Only the deleted tag's row changes, so the unsaved switches and names of the others
             // stay.

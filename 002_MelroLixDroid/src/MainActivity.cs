@@ -348,7 +348,6 @@ namespace MelroLix.Droid
         string _videoPath;
 
         MediaPlayer _mediaPlayer;
-        int _originalVolume, _maxVolume;
 
         int _screenHight, _screenWidth;
 
@@ -643,16 +642,7 @@ namespace MelroLix.Droid
         {
             if (muted)
             {
-                AudioManager audioManager = (AudioManager)(this.Context.GetSystemService(Context.AudioService));
-                // Stores the current stream volume minus one, floored at 0, and its maximum. Muting
-                // and unmuting set only the player's gain; the stream volume stays as it was.
-                _originalVolume = audioManager.GetStreamVolume(Android.Media.Stream.Music) - 1;
-                if (_originalVolume < 0)
-                {
-                    _originalVolume = 0;
-                }
-                _maxVolume = audioManager.GetStreamMaxVolume(Android.Media.Stream.Music);
-
+                // Muting and unmuting set only the player's gain; the stream volume stays as it was.
                 _mediaPlayer.SetVolume(0, 0);
             }
             else

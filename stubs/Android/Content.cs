@@ -6,7 +6,6 @@ using Android.Content.PM;
 using Android.Content.Res;
 using Android.Database;
 using Android.Host;
-using Android.Media;
 using Android.Views;
 
 namespace Android.Content
@@ -14,7 +13,6 @@ namespace Android.Content
 	public class Context : Java.Lang.Object
 	{
 		public const string ClipboardService = "clipboard";
-		public const string AudioService = "audio";
 		public const string WindowService = "window";
 
 		public virtual Context ApplicationContext => this;
@@ -30,7 +28,7 @@ namespace Android.Content
 		public AssetManager Assets { get; } = new AssetManager();
 
 		/// <summary>
-		/// The services are the device's: one clipboard, one audio manager, one window manager.
+		/// The services are the device's: one clipboard, one window manager.
 		/// </summary>
 		public Java.Lang.Object GetSystemService(string name)
 		{
@@ -38,8 +36,6 @@ namespace Android.Content
 			{
 				case ClipboardService:
 					return ClipboardManager.Device;
-				case AudioService:
-					return AudioManager.Device;
 				case WindowService:
 					return WindowManager.Device;
 				default:

@@ -2,7 +2,7 @@
 // duration and the picture size from the MP4 file's header (mvhd/tkhd; an http source is fetched
 // and read the same way), then calls the prepared listener; while started, the position follows
 // a clock; the completion listener is called at the end. Nothing is decoded or heard.
-// MediaMetadataRetriever gives no frame. AudioManager holds the device's music volume.
+// MediaMetadataRetriever gives no frame.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -16,29 +16,9 @@ using Android.Views;
 
 namespace Android.Media
 {
-	public enum Stream
-	{
-		Music = 3
-	}
-
 	public enum Option
 	{
 		Closest = 3
-	}
-
-	public class AudioManager : Java.Lang.Object
-	{
-		internal static readonly AudioManager Device = new AudioManager();
-
-		public int GetStreamVolume(Stream streamType)
-		{
-			return 10;
-		}
-
-		public int GetStreamMaxVolume(Stream streamType)
-		{
-			return 15;
-		}
 	}
 
 	public class MediaMetadataRetriever : Java.Lang.Object
