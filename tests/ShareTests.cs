@@ -128,9 +128,8 @@ namespace WhatNote.Tests
 			try
 			{
 				Assert.Contains("entry: salsa.turn", host.Do("intent view " + video));
-				host.Do("slide 9 3");
 				Assert.Contains("You are about to add a new video", host.Do("back"));
-				Assert.Contains("salsa.turn", host.Do("answer ADD"));
+				Assert.Contains("salsa.turn | Level 0 | Rating 0 | created " + DateTime.Now.ToString("dd MMM yyyy"), host.Do("answer ADD"));
 
 				host.Do("tap Share");
 				host.Do("tap Select All / None");

@@ -122,9 +122,9 @@ namespace WhatNote
 			VideoTagsList.Initialize (tagList);
 			UpdateContent ();
 
-			// An empty title marks a video not yet saved; it gets Id -1 and default dates and
-			// title before anything is stored.
-			if (String.IsNullOrEmpty(CurrentVideo.Title))
+			// An empty title or Id -1 (a shared video file, titled by its name) marks a video not
+			// yet saved; it gets Id -1 and default dates and title before anything is stored.
+			if (String.IsNullOrEmpty(CurrentVideo.Title) || CurrentVideo.Id < 0)
 			{
 				var internetVideo = new InternetVideo ();
 				// Id -1 is the "not in the database" marker; OnRestoreFromDB skips a reload for it
@@ -160,9 +160,8 @@ namespace WhatNote
 				{
 					CurrentVideo.DateCreated = DateTime.Now;
 					CurrentVideo.Comments = TblVideos.DefaultVideoNotes;
-					// This repeats the test already failed by the outer if with an unchanged key,
-					// so this branch only sets creation date and default notes.
-					if (VideoPath.IsYouTubeSource(CurrentVideo.YoutubeVideoKey)) 
+					// A video file is imported as from the picker, which titles it by its name.
+					if (!String.IsNullOrEmpty(CurrentVideo.YoutubeVideoKey)) 
 					{
 						await OnNewVideo (CurrentVideo.YoutubeVideoKey,  string.Empty);
 						CurrentVideo.NeedsUpdate = true;
@@ -274,7 +273,10 @@ namespace WhatNote
 
 	 	async void OnSave(object sender, EventArgs e)
 		{	
-			await MelroLix.Pages.List.UpdateCurrentMove (true);
+			// What was saved keeps its thumbnails before the next edit starts from it.
+			if (await MelroLix.Pages.List.UpdateCurrentMove (true)) {
+				await VideoRecordings.Done ();
+			}
 			Initialize ();
 		}
 
