@@ -151,10 +151,14 @@ namespace WhatNote.Tests
 					host.Do("answer DISCARD");
 					Assert.Empty(Files(".jpg"));
 
+					// Saved with the button, then a later change discarded: the pictures stay.
 					host.Do("tap New");
 					ImportFromYouTube(host, link);
-					host.Do("back");
+					host.Do("tap save");
 					host.Do("answer ADD");
+					host.Do("slide 9 3");
+					host.Do("back");
+					host.Do("answer discard changes and close");
 					string saved = Files("_preview.jpg").Single();
 					Assert.Contains("[8] image: " + saved, host.Do("tap Salsa Basic Step"));
 					host.Do("type 5 Salsa Copy");
@@ -164,6 +168,20 @@ namespace WhatNote.Tests
 					Assert.Contains("(" + copy.Replace("_preview", "_thumbnail") + ") | Salsa Copy |", list);
 					Assert.Contains("(" + saved.Replace("_preview", "_thumbnail") + ") | Salsa Basic Step |", list);
 
+					// The copy's own changes are saved; made like the other clip, it keeps its
+					// pictures when the change is discarded.
+					host.Do("tap Salsa Copy");
+					host.Do("slide 9 2");
+					Assert.Contains("== action sheet: Saving Video ==", host.Do("back"));
+					host.Do("answer save to current video");
+					host.Do("tap Salsa Copy");
+					host.Do("pick 7 minor");
+					host.Do("back");
+					host.Do("answer save to current video");
+					host.Do("tap Salsa Copy");
+					host.Do("pick 7 any mode");
+					Assert.Contains("Already exists in your collection", host.Do("back"));
+					host.Do("answer discard video");
 					Assert.Contains("[8] image: " + copy, host.Do("tap Salsa Copy"));
 					host.Do("tap Remove");
 					host.Do("answer yes");

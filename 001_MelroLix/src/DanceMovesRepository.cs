@@ -591,7 +591,8 @@ namespace MelroLix
                     .ToListAsync();
                 if (videos.Count > 0)  // the video is there already
                 {
-                    exists = videos.First<TblVideos>().Id;
+                    // A clip saved as a new copy matches its original too; its own Id comes first.
+                    exists = videos.Exists(i => i.Id == video.Id) ? video.Id : videos.First<TblVideos>().Id;
                 }
             }
             return exists;

@@ -197,12 +197,18 @@ namespace MelroLix
 				if (fileString.StartsWith("<?xml", StringComparison.OrdinalIgnoreCase)) {
 					//imported data has been stored in the database
 					BusyPage m = await BusyOn ("... importing list ...");
-					count = await App.DanceMovesRepo.FillDBContent (fileString);
-					// Thumbnails are consolidated after the rows are written, so the imported
-					// clips get their thumbnails.
-					newSet.ConsolidateVideoThumbnails ();
-					await DisplayImportedResult (count);
-					await BusyOff ();
+					try {
+						count = await App.DanceMovesRepo.FillDBContent (fileString);
+						// Thumbnails are consolidated after the rows are written, so the imported
+						// clips get their thumbnails.
+						newSet.ConsolidateVideoThumbnails ();
+						await DisplayImportedResult (count);
+						await BusyOff ();
+					} catch (Exception) {
+						// A list that can't be read takes the busy page off and says so.
+						await BusyOff ();
+						await DisplayAlert ("Can't import file", "type not supported", "OK");
+					}
 					await Pages.Filter.InitializeTagList ();
 				} else {
 					await DisplayAlert ("Can't import file", "type not supported", "OK");
@@ -986,7 +992,9 @@ namespace MelroLix
 									closeCurrentDetails = true;
 								}
 								if (closeCurrentDetails) {
-									Pages.Details.GetCurrentVideo ().YoutubeVideoKey = string.Empty;
+									// The stored clip goes back to its own video, which keeps its
+									// thumbnails.
+									await Pages.Details.RestoreCurrentVideo ();
 								}
 							} else if (savingConfirmation) {
 								string answerToSave;
