@@ -6,7 +6,7 @@ using Xunit;
 namespace WhatNote.Tests
 {
 	/// <summary>
-	/// Issue 5: adding, editing, saving and removing a clip on the details page
+	/// Adding, editing, saving and removing a clip on the details page
 	/// (VideoListPage.UpdateCurrentMove decides what is stored).
 	/// </summary>
 	public class DetailsTests

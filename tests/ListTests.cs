@@ -7,7 +7,7 @@ using Xunit;
 namespace WhatNote.Tests
 {
 	/// <summary>
-	/// Issue 4: the list page's sorting and the filter page, on the 12 preloaded clips.
+	/// The list page's sorting and the filter page, on the 12 preloaded clips.
 	/// </summary>
 	public class ListTests
 	{

@@ -8,7 +8,7 @@ using Xunit;
 namespace WhatNote.Tests
 {
 	/// <summary>
-	/// Issue 7: giving a clip its video (import on the details page) and its thumbnail files
+	/// Giving a clip its video (import on the details page) and its thumbnail files
 	/// (VideoRecordings, ThumbNails), with the watch page and its thumbnail served locally.
 	/// </summary>
 	public class MediaTests

@@ -8,7 +8,7 @@ using Xunit;
 namespace WhatNote.Tests
 {
 	/// <summary>
-	/// Issue 8: playing a clip (VideoPlayerPage through WSVideoViewRenderer and the stand-in
+	/// Playing a clip (VideoPlayerPage through WSVideoViewRenderer and the stand-in
 	/// MediaPlayer, which reads only the MP4 header), its trim, and the stream that
 	/// YouTubeDownloader picks by the video quality setting.
 	/// </summary>

@@ -12,7 +12,7 @@ using Xunit;
 namespace WhatNote.Tests
 {
 	/// <summary>
-	/// The rules the jobs rest on, through the first commit's DanceMovesRepository on a real SQLite
+	/// The rules the jobs rest on, through DanceMovesRepository on a real SQLite
 	/// file in a fresh device folder.
 	/// </summary>
 	public class RepositoryTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace WhatNote.Tests
 {
 	/// <summary>
-	/// Issue 10: the Settings sheet (Video Quality, Factory Reset), the trial limit and a purchase.
+	/// The Settings sheet (Video Quality, Factory Reset), the trial limit and a purchase.
 	/// </summary>
 	public class SettingsTests
 	{

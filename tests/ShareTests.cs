@@ -8,7 +8,7 @@ using Xunit;
 namespace WhatNote.Tests
 {
 	/// <summary>
-	/// Issue 9: sharing, backing up and deleting clip lists, and the intents the list page handles.
+	/// Sharing, backing up and deleting clip lists, and the intents the list page handles.
 	/// </summary>
 	public class ShareTests
 	{

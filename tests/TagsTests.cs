@@ -6,7 +6,7 @@ using Xunit;
 namespace WhatNote.Tests
 {
 	/// <summary>
-	/// Issue 6: tagging a clip on VideoDetailsTagsPage; UpdateCurrentTags hands the edits back
+	/// Tagging a clip on VideoDetailsTagsPage; UpdateCurrentTags hands the edits back
 	/// to the details page when it shows again.
 	/// </summary>
 	public class TagsTests
