@@ -32,13 +32,11 @@ namespace MelroLix
         {
             // With storeDateTimeAsTicks set to false, DateTime columns are stored as text rather
             // than ticks. Rows written under the other setting would not read back the same way.
-            SQLiteConnectionWithLock conn = new SQLiteConnectionWithLock
+            return new SQLiteConnectionWithLock
                 (
                     _sqlitePlatform,
                     new SQLiteConnectionString(_dbPathAndName, storeDateTimeAsTicks: false)
                 );
-
-            return conn;
         }
 
 
@@ -67,8 +65,7 @@ namespace MelroLix
                     // The async connection is given a factory, not an open connection. It calls
                     // createConnection itself, so the path in _dbPathAndName must be set before
                     // this point.
-                    Func<SQLiteConnectionWithLock> conn = createConnection;
-                    dbConn = new SQLite.Net.Async.SQLiteAsyncConnection(conn);
+                    dbConn = new SQLite.Net.Async.SQLiteAsyncConnection(createConnection);
                 }
                 catch (Exception exc)
                 {
@@ -147,7 +144,6 @@ namespace MelroLix
         /// </summary>
         public async Task PreloadDB(IList<string> playlists)
         {
-            ThumbNails thumbnails = new ThumbNails();
             foreach (string playlist in playlists)
             {
                 // Playlists are read from the bundled "Videoplaylists/" location through IPreload,
@@ -193,9 +189,7 @@ namespace MelroLix
         {
             using (var releaser = await Locker.LockAsync())
             {
-                int updatedRows;
-                updatedRows = await dbConn.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM TblVideos");
-                return updatedRows;
+                return await dbConn.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM TblVideos");
             }
         }
 
@@ -223,8 +217,7 @@ namespace MelroLix
         {
             using (var releaser = await Locker.LockAsync())
             {
-                List<TblVideos> sampleResults = await dbConn.QueryAsync<TblVideos>("SELECT T.* FROM TblVideos T");
-                return sampleResults;
+                return await dbConn.QueryAsync<TblVideos>("SELECT T.* FROM TblVideos T");
             }
         }
 
@@ -303,22 +296,22 @@ namespace MelroLix
 
         public async Task<List<TblTags>> GetAllTagsAsync()
         {
-            List<TblTags> sampleResults;
+            List<TblTags> tags;
             using (var releaser = await Locker.LockAsync())
             {
-                sampleResults = await dbConn.QueryAsync<TblTags>("SELECT T.* FROM TblTags T");
+                tags = await dbConn.QueryAsync<TblTags>("SELECT T.* FROM TblTags T");
             }
-            return sampleResults;
+            return tags;
         }
 
         public async Task<List<TblTags>> GetTagsAsync(int videoId)
         {
-            List<TblTags> sampleResults;
+            List<TblTags> tags;
             using (var releaser = await Locker.LockAsync())
             {
-                sampleResults = await dbConn.QueryAsync<TblTags>("SELECT T2.* FROM TblVideos_Tags AS T1 INNER JOIN TblTags AS T2 ON T2.TblTagsId = T1.FKTag WHERE T1.FKVideo = ?", videoId);
+                tags = await dbConn.QueryAsync<TblTags>("SELECT T2.* FROM TblVideos_Tags AS T1 INNER JOIN TblTags AS T2 ON T2.TblTagsId = T1.FKTag WHERE T1.FKVideo = ?", videoId);
             }
-            return sampleResults;
+            return tags;
         }
 
         public async Task<int> GetUsedTagsCountAsync(int tagId)
@@ -340,7 +333,6 @@ namespace MelroLix
 
             using (var releaser = await Locker.LockAsync())
             {
-                result = 0;
                 TblVideos_Tags videoTag;
                 await dbConn.InsertAsync(newVideo);
                 result = newVideo.Id;
@@ -361,35 +353,33 @@ namespace MelroLix
         /// </summary>
         public async Task<int> AddNewMoveAsync(TblVideos newVideo, List<string> tagNames, bool overwrite = false)
         {
+            TblVideos_Tags videoTag;
+            await dbConn.InsertAsync(newVideo);
+            int videoId = newVideo.Id;
+            // Every name in tagNames produces one link row, so a name given twice links the
+            // same tag twice.
+            if (videoId > 0)
             {
-                TblVideos_Tags videoTag;
-                await dbConn.InsertAsync(newVideo);
-                int videoId = newVideo.Id;
-                // Every name in tagNames produces one link row, so a name given twice links the
-                // same tag twice.
-                if (videoId > 0)
+                foreach (string tagName in tagNames)
                 {
-                    foreach (string tagName in tagNames)
+                    int tagId = await CheckIfTagExists(tagName);
+                    if (tagId == -1)
                     {
-                        int tagId = await CheckIfTagExists(tagName);
-                        if (tagId == -1)
-                        {
-                            videoTag = new TblVideos_Tags();
-                            videoTag.FKVideo = videoId;
-                            videoTag.FKTag = await AddNewTagAsync(tagName);
-                            await dbConn.InsertAsync(videoTag);
-                        }
-                        else
-                        {
-                            videoTag = new TblVideos_Tags();
-                            videoTag.FKVideo = videoId;
-                            videoTag.FKTag = tagId;
-                            await dbConn.InsertAsync(videoTag);
-                        }
+                        videoTag = new TblVideos_Tags();
+                        videoTag.FKVideo = videoId;
+                        videoTag.FKTag = await AddNewTagAsync(tagName);
+                        await dbConn.InsertAsync(videoTag);
+                    }
+                    else
+                    {
+                        videoTag = new TblVideos_Tags();
+                        videoTag.FKVideo = videoId;
+                        videoTag.FKTag = tagId;
+                        await dbConn.InsertAsync(videoTag);
                     }
                 }
-                return videoId;
             }
+            return videoId;
         }
 
         public async Task<int> AddNewTagAsync(string name)
@@ -469,56 +459,54 @@ namespace MelroLix
         /// </summary>
         public async Task UpdateMoveAndTagsAsync(TblVideos video)
         {
+            int videoId = video.Id;
+            // first delete all relationships     
+            List<TblVideos_Tags> results = await dbConn.Table<TblVideos_Tags>().Where(i => i.FKVideo == videoId).ToListAsync();
+
+            foreach (TblVideos_Tags result in results)
             {
-                int videoId = video.Id;
-                // first delete all relationships     
-                List<TblVideos_Tags> results = await dbConn.Table<TblVideos_Tags>().Where(i => i.FKVideo == videoId).ToListAsync();
-
-                foreach (TblVideos_Tags result in results)
-                {
-                    await dbConn.DeleteAsync(result);
-                }
-
-                // set back to basics
-
-                int tagId;
-                foreach (TblTags tag in video.Tags)
-                {
-                    tagId = await CheckIfTagExists(tag.Name);
-                    if (tagId == -1)      // new tag try to add
-                    {
-                        tagId = await AddNewTagAsync(tag.Name);
-                    }
-                    // The id returned for a newly added tag must be zero or more; anything else
-                    // leaves that tag unlinked.
-                    if (tagId >= 0)       // then add it to the Videos_Tags with the necessary videoId
-                    {
-                        await dbConn.InsertAsync(new TblVideos_Tags { FKVideo = videoId, FKTag = tagId });
-                    }
-                }
-
-                // The row is read back after the links change. It throws if the id does not exist,
-                // after the old links have already been deleted.
-                TblVideos oldVideo = await dbConn.Table<TblVideos>().Where(i => i.Id == video.Id).FirstAsync();
-
-                // also  update the row
-                oldVideo.Title = video.Title;
-                oldVideo.DateCreated = video.DateCreated;
-                oldVideo.LastViewed = video.LastViewed;
-                oldVideo.DateAdded = video.DateAdded;
-                oldVideo.YoutubeVideoKey = video.YoutubeVideoKey;
-                oldVideo.Key = video.Key;
-                oldVideo.Mode = video.Mode;
-                oldVideo.Level = video.Level;
-                oldVideo.VideoStart = video.VideoStart;
-                oldVideo.VideoEnd = video.VideoEnd;
-                oldVideo.Rating = video.Rating;
-                oldVideo.ThumbNailVideo = video.ThumbNailVideo;
-                oldVideo.ThumbNailOffset = video.ThumbNailOffset;
-                oldVideo.Comments = video.Comments;
-                oldVideo.Duration = video.Duration;
-                await dbConn.UpdateAsync(oldVideo);
+                await dbConn.DeleteAsync(result);
             }
+
+            // set back to basics
+
+            int tagId;
+            foreach (TblTags tag in video.Tags)
+            {
+                tagId = await CheckIfTagExists(tag.Name);
+                if (tagId == -1)      // new tag try to add
+                {
+                    tagId = await AddNewTagAsync(tag.Name);
+                }
+                // The id returned for a newly added tag must be zero or more; anything else
+                // leaves that tag unlinked.
+                if (tagId >= 0)       // then add it to the Videos_Tags with the necessary videoId
+                {
+                    await dbConn.InsertAsync(new TblVideos_Tags { FKVideo = videoId, FKTag = tagId });
+                }
+            }
+
+            // The row is read back after the links change. It throws if the id does not exist,
+            // after the old links have already been deleted.
+            TblVideos oldVideo = await dbConn.Table<TblVideos>().Where(i => i.Id == video.Id).FirstAsync();
+
+            // also  update the row
+            oldVideo.Title = video.Title;
+            oldVideo.DateCreated = video.DateCreated;
+            oldVideo.LastViewed = video.LastViewed;
+            oldVideo.DateAdded = video.DateAdded;
+            oldVideo.YoutubeVideoKey = video.YoutubeVideoKey;
+            oldVideo.Key = video.Key;
+            oldVideo.Mode = video.Mode;
+            oldVideo.Level = video.Level;
+            oldVideo.VideoStart = video.VideoStart;
+            oldVideo.VideoEnd = video.VideoEnd;
+            oldVideo.Rating = video.Rating;
+            oldVideo.ThumbNailVideo = video.ThumbNailVideo;
+            oldVideo.ThumbNailOffset = video.ThumbNailOffset;
+            oldVideo.Comments = video.Comments;
+            oldVideo.Duration = video.Duration;
+            await dbConn.UpdateAsync(oldVideo);
         }
 
         /// <summary>
@@ -528,27 +516,25 @@ namespace MelroLix
         /// </summary>
         public async Task UpdateTagsAsync(List<TblTags> allTags)
         {
+            // look for Empty Tags
+            List<TblTags> Results = await dbConn.Table<TblTags>().ToListAsync();
+            // this is to delete the empty tags
+            foreach (TblTags Result in Results)
             {
-                // look for Empty Tags
-                List<TblTags> Results = await dbConn.Table<TblTags>().ToListAsync();
-                // this is to delete the empty tags
-                foreach (TblTags Result in Results)
+                int usedCount = await GetUsedTagsCountAsync(Result.Id);
+                if (usedCount == 0)
                 {
-                    int numberOfTags = await GetUsedTagsCountAsync(Result.Id);
-                    if (numberOfTags == 0)
-                    {
-                        await dbConn.DeleteAsync(Result);
-                    }
+                    await dbConn.DeleteAsync(Result);
                 }
+            }
 
-                // this is to add or update a tag from the xml file
-                foreach (TblTags tag in allTags)
+            // this is to add or update a tag from the xml file
+            foreach (TblTags tag in allTags)
+            {
+                int TagId = await CheckIfTagExists(tag.Name);
+                if (TagId == -1)     // new tag
                 {
-                    int TagId = await CheckIfTagExists(tag.Name);
-                    if (TagId == -1)     // new tag
-                    {
-                        await AddNewTagAsync(tag.Name);
-                    }
+                    await AddNewTagAsync(tag.Name);
                 }
             }
         }
@@ -563,8 +549,6 @@ namespace MelroLix
 
         public async Task UpdateLastViewedAsync(int videoId, DateTime lastViewed, UInt32 duration, UInt32 thumbnailOffset)
         {
-            string thumbNailFileName;
-
             using (var releaser = await Locker.LockAsync())
             {
                 TblVideos newVideo = await dbConn.Table<TblVideos>().Where(i => i.Id == videoId).FirstAsync();
@@ -572,8 +556,7 @@ namespace MelroLix
                 // The thumbnail is rebuilt from the stored ThumbNailVideo at the given offset, and
                 // the returned file name replaces that field. The offset is not saved to
                 // ThumbNailOffset.
-                thumbNailFileName = await thumbnails.CreateThumbNailAsync(newVideo.ThumbNailVideo, thumbnailOffset);
-                newVideo.ThumbNailVideo = thumbNailFileName;
+                newVideo.ThumbNailVideo = await thumbnails.CreateThumbNailAsync(newVideo.ThumbNailVideo, thumbnailOffset);
                 newVideo.Duration = duration;
                 await dbConn.UpdateAsync(newVideo);
             }
@@ -581,7 +564,7 @@ namespace MelroLix
 
         public async Task<int> CheckIfVideoExists(TblVideos video)
         {
-            int exists = -1;
+            int existingId = -1;
             using (var releaser = await Locker.LockAsync())
             {
                 // A video counts as a duplicate when its YouTube key, Key and Mode all match. The
@@ -592,24 +575,24 @@ namespace MelroLix
                 if (videos.Count > 0)  // the video is there already
                 {
                     // A clip saved as a new copy matches its original too; its own Id comes first.
-                    exists = videos.Exists(i => i.Id == video.Id) ? video.Id : videos.First<TblVideos>().Id;
+                    existingId = videos.Exists(i => i.Id == video.Id) ? video.Id : videos.First<TblVideos>().Id;
                 }
             }
-            return exists;
+            return existingId;
         }
 
         public async Task<int> CheckIfTagExists(string tagName)
         {
-            int exists = -1;
+            int existingId = -1;
             using (var releaser = await Locker.LockAsync())
             {
                 List<TblTags> tags = await dbConn.Table<TblTags>().Where(i => i.Name == tagName).ToListAsync();
                 if (tags.Count > 0)  // the tag is there already
                 {
-                    exists = tags.First<TblTags>().Id;
+                    existingId = tags.First<TblTags>().Id;
                 }
             }
-            return exists;
+            return existingId;
         }
 
         public async Task FactoryReset()
@@ -652,7 +635,7 @@ namespace MelroLix
         public async Task<int> FillDBContent(string xmlString)
         {
             bool tagBlock = false;
-            int xmlReportedVideoCount = 0;
+            int addedVideoCount = 0;
             TblVideos newVideo = new TblVideos();
             List<string> xmlTags = null;
 
@@ -660,8 +643,7 @@ namespace MelroLix
             settings.IgnoreWhitespace = true;
             settings.IgnoreComments = true;
 
-            global::System.IO.StringReader stringReader = new global::System.IO.StringReader(xmlString);
-            XmlReader reader = XmlReader.Create(stringReader, settings);
+            XmlReader reader = XmlReader.Create(new global::System.IO.StringReader(xmlString), settings);
 
             while (reader.Read())
             {
@@ -780,17 +762,17 @@ namespace MelroLix
 
                             // The video is inserted only when it is new. Tags are attached through
                             // the name-based overload, which creates missing tags.
-                            int checkIfExists = await CheckIfVideoExists(newVideo);
-                            if (checkIfExists < 0)       // new Video
+                            int existingId = await CheckIfVideoExists(newVideo);
+                            if (existingId < 0)       // new Video
                             {
                                 await AddNewMoveAsync(newVideo, xmlTags);
-                                xmlReportedVideoCount++;
+                                addedVideoCount++;
                             }
                             break;
                     }
                 }
             }
-            return xmlReportedVideoCount;
+            return addedVideoCount;
         }
     }
 }
