@@ -35,7 +35,7 @@ namespace MelroLix
 				// a short. Either way the quality falls back to 360.
 				VideoProperties.VideoQuality = Convert.ToInt16 (Settings.VideoResolutionProp);
 			} catch {
-				VideoProperties.VideoQuality = 360;
+				VideoProperties.VideoQuality = VideoProperties.RecommendedVideoQuality;
 			}
 
 			try {
@@ -62,7 +62,7 @@ namespace MelroLix
 			// Sortingby buttons
 			SortedByLabel.GestureRecognizers.Add (new TapGestureRecognizer 
 				{
-					Command = new Command ((object SortedByLabel) =>
+					Command = new Command ((object parameter) =>
 						{
 							OnSortingByClicked ();
 						})
@@ -70,7 +70,7 @@ namespace MelroLix
 
 			SortedDirectionLabel.GestureRecognizers.Add (new TapGestureRecognizer 
 				{
-					Command = new Command ((object SortedDirectionLabel) =>
+					Command = new Command ((object parameter) =>
 						{
 							OnSortingDirection ();
 						})
@@ -156,7 +156,7 @@ namespace MelroLix
 				}
 				Settings.SortedByProp = Convert.ToString(SortingPicker.SelectedIndex);
 				SortedByLabel.Text =  SortingByField.ToString();
-				UpdateSorting (); ;
+				UpdateSorting ();
 			});
 		}
 
@@ -171,7 +171,7 @@ namespace MelroLix
 				}
 				SortedDirectionLabel.Text =  SortingDirection.ToString();
 				Settings.SortingOrderProp = Convert.ToString((int)SortingDirection);
-				UpdateSorting (); ;
+				UpdateSorting ();
 			} );
 		}
 
@@ -196,7 +196,7 @@ namespace MelroLix
 				// Only XML content is imported. Any other file content is rejected with an alert.
 				if (fileString.StartsWith("<?xml", StringComparison.OrdinalIgnoreCase)) {
 					//imported data has been stored in the database
-					BusyPage m = await BusyOn ("... importing list ...");
+					await BusyOn ("... importing list ...");
 					try {
 						count = await App.DanceMovesRepo.FillDBContent (fileString);
 						// Thumbnails are consolidated after the rows are written, so the imported
@@ -251,7 +251,7 @@ namespace MelroLix
 				// alert.
 				httpClient.Timeout = TimeSpan.FromMilliseconds (10000);
 
-				BusyPage m = null;
+				BusyPage busyPage = null;
 				try {
 					HttpResponseMessage response;
 					string content;
@@ -267,7 +267,7 @@ namespace MelroLix
 					if (String.IsNullOrEmpty (content)) {
 						await DisplayAlert ("Playlist not found", "Looks like this playlist has been removed. Check with your playlist provider", "OK");
 					} else  if (content.StartsWith("<?xml")) {
-						m = await BusyOn ("... importing list ...");
+						busyPage = await BusyOn ("... importing list ...");
 						count = await App.DanceMovesRepo.FillDBContent (content);
 						newSet.ConsolidateVideoThumbnails ();
 						await DisplayImportedResult (count);
@@ -276,9 +276,8 @@ namespace MelroLix
 					} else {
 						await DisplayAlert ("Can't import Playlist", "This playlist is not supported or has been removed. Check with your playlist provider", "OK");
 					}
-				} catch (Exception ex) {
-					object detail = ex;
-					if (m != null) {
+				} catch (Exception) {
+					if (busyPage != null) {
 						// The list came but its import failed.
 						await BusyOff ();
 						await DisplayAlert ("Can't import Playlist", "This playlist is not supported or has been removed. Check with your playlist provider", "OK");
@@ -337,24 +336,24 @@ namespace MelroLix
 		}
 
 
-		void FillLocalDanceMovesList (IList<TblVideos> listToBeFilled)
+		void FillLocalDanceMovesList (IList<TblVideos> videos)
 		{
 			DanceMovesList = new ObservableCollection<DanceMovesFilteredListEntry> ();
 
-			for (int i = 0; i < listToBeFilled.Count; i++) {
+			for (int i = 0; i < videos.Count; i++) {
 				DanceMovesFilteredListEntry entry = new DanceMovesFilteredListEntry ();
-				entry.Id = listToBeFilled [i].Id;
-				entry.Title = listToBeFilled [i].Title;
-				entry.YoutubeVideoKey = listToBeFilled [i].YoutubeVideoKey;
-				entry.DateAdded = listToBeFilled [i].DateAdded;
-				entry.Rating = listToBeFilled [i].RatingDescription;
-				entry.Level = listToBeFilled [i].LevelDescription;
-				entry.DateCreated = listToBeFilled [i].DateCreated;
-				entry.LastViewed = listToBeFilled [i].LastViewed;
+				entry.Id = videos [i].Id;
+				entry.Title = videos [i].Title;
+				entry.YoutubeVideoKey = videos [i].YoutubeVideoKey;
+				entry.DateAdded = videos [i].DateAdded;
+				entry.Rating = videos [i].RatingDescription;
+				entry.Level = videos [i].LevelDescription;
+				entry.DateCreated = videos [i].DateCreated;
+				entry.LastViewed = videos [i].LastViewed;
 
 				// if it has no last viewed date or if it's still the system default date, then that's a new video, just entered into the list
 				// not yet shoed to the user
-				if (listToBeFilled [i].LastViewed.CompareTo (DateTime.Parse ("1980-01-01")) > 0) {
+				if (videos [i].LastViewed.CompareTo (DateTime.Parse ("1980-01-01")) > 0) {
 					entry.IsNew = false;
 				} else {
 					entry.IsNew = true;
@@ -373,8 +372,8 @@ namespace MelroLix
 
 		void OnFeedback (object sender, System.EventArgs e)
 		{
-			IAppInfo NanoInfo = DependencyService.Get<IAppInfo>();
-			string mySubject = "Feedback from a caring user for " + NanoInfo.AppInfoString;
+			IAppInfo appInfo = DependencyService.Get<IAppInfo>();
+			string mySubject = "Feedback from a caring user for " + appInfo.AppInfoString;
 			string myBody = "Hello Alex,\nI would like to give you some constructive feedback to your app to help you make it even better.\n\nI'm using:\nMobile Devicexxx\n\nHere my feedback:\n\nIn case of design, usability or misspellings:\n...\n\nIn case of new ideas:\n...\n\nIn case of a bug:\nHere what happend and how I can reproduce it:\n...\n\nThanks for your product. Can't wait to see my suggestions implemented,\nMyName\n\nP.S. I love sharing my lists with others through email";
 			mySubject = PCLWebUtility.WebUtility.UrlEncode(mySubject);
 			myBody = PCLWebUtility.WebUtility.UrlEncode(myBody);
@@ -546,11 +545,11 @@ namespace MelroLix
 
 		public async Task<BusyPage> BusyOn (string title)
 		{
-			BusyPage b = new BusyPage (title);
+			BusyPage busyPage = new BusyPage (title);
 			// The push is not awaited, so this returns before the busy page is shown. BusyOff
 			// likewise pops without waiting.
-			Navigation.PushModalAsync (b, true);
-			return b;
+			Navigation.PushModalAsync (busyPage, true);
+			return busyPage;
 		}
 
 
@@ -812,7 +811,7 @@ namespace MelroLix
 			string selected;
 
 			// 10000 is the value stored for "Best".
-			if (VideoProperties.VideoQuality == 10000) {
+			if (VideoProperties.VideoQuality == VideoProperties.HighestVideoQuality) {
 				selected = "Best";
 			} else {
 				selected = Convert.ToString(VideoProperties.VideoQuality);
@@ -823,7 +822,7 @@ namespace MelroLix
 				if (selectedQuality == "Best") {
 					// "Best" is stored as 10000 so it can go through the same Int16 conversion as
 					// the numeric choices.
-					selectedQuality = Convert.ToString (10000);
+					selectedQuality = Convert.ToString (VideoProperties.HighestVideoQuality);
 				}
 				VideoProperties.VideoQuality = Convert.ToInt16 (selectedQuality);
 				Settings.VideoResolutionProp = selectedQuality;
@@ -883,7 +882,6 @@ namespace MelroLix
 
 		private async void SaveCurrentVideoData ()
 		{
-			ThumbNails thumbnails = new ThumbNails ();
 			if (Pages.Details != null) {
 				// True means the details were saved or discarded and may close. False means the
 				// user goes back to the clip.

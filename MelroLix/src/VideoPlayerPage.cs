@@ -205,10 +205,10 @@ namespace MelroLix
 				SliderRatio = ( float ) _currentVideo.Duration / SliderMax;
 				// Stored trim points are in milliseconds and are turned back into slider units
 				// here. A 5000 ms start on that 20 s video gives 5000 / 0.1526 ≈ 32768.
-				_rangeSlider.LeftValue = ( float ) currentVideo.VideoStart / SliderRatio;
+				_rangeSlider.LeftValue = currentVideo.VideoStart / SliderRatio;
 				// A stored VideoEnd of 0 means no end trim, so the right handle goes to the far
 				// end.
-				_rangeSlider.RightValue = _currentVideo.VideoEnd == 0 ? _rangeSlider.MaxValue : ( ( float ) _currentVideo.VideoEnd) / SliderRatio;
+				_rangeSlider.RightValue = _currentVideo.VideoEnd == 0 ? _rangeSlider.MaxValue : _currentVideo.VideoEnd / SliderRatio;
 			}
 			else {
 				_rangeSlider.LeftValue = 0;
@@ -535,17 +535,15 @@ namespace MelroLix
 
 		void OnTZStart (object sender, EventArgs e)
 		{
-			var currentVideoPosition = _wsVideoView.GetCurrentVideoPosition ();
 			// Converts milliseconds to slider units. Setting LeftValue fires PropertyChanged, and
 			// that handler is what saves the trim point.
-			_rangeSlider.LeftValue = currentVideoPosition / SliderRatio;
+			_rangeSlider.LeftValue = _wsVideoView.GetCurrentVideoPosition () / SliderRatio;
 		}
 
 		void OnTZEnd (object sender, EventArgs e)
 		{
-			var currentVideoPosition = _wsVideoView.GetCurrentVideoPosition ();
 			// As in OnTZStart, the change is saved through OnVideoRangeSliderChanged.
-			_rangeSlider.RightValue = currentVideoPosition / SliderRatio;
+			_rangeSlider.RightValue = _wsVideoView.GetCurrentVideoPosition () / SliderRatio;
 		}
 
 		//called by platform specific video player when the video playing status has changed
