@@ -86,9 +86,7 @@ namespace MelroLix.Droid
             ClipData.Item item = clip.GetItemAt(0);
 
             // Text is null for items that hold only a URI or an intent.
-            string pastedText = item.Text;
-
-            return pastedText;
+            return item.Text;
         }
     }
 
@@ -667,10 +665,9 @@ namespace MelroLix.Droid
             {
                 System.Console.WriteLine("Ready to decrypt");
 
-                var YoutubeDownloader = DependencyService.Get<IYouTubeDownloader>();
                 // Replaces the key with a resolvable URL; a null result leads to the error branch
                 // below.
-                _videoPath = YoutubeDownloader.ConvertYoutubeKeyToRealPath(_videoPath); // _videoPath is now the real video path here
+                _videoPath = DependencyService.Get<IYouTubeDownloader>().ConvertYoutubeKeyToRealPath(_videoPath); // _videoPath is now the real video path here
 
                 System.Console.WriteLine("Real video encrypted");
             }
@@ -765,22 +762,22 @@ namespace MelroLix.Droid
                 // Fits the video inside the given area while keeping its aspect ratio. A 1920x1080
                 // video in a 1080x1920 portrait area gives ratios 1.78 > 0.56, so the size becomes
                 // 1080x607.
-                float videoAspectRatio = (float)_mediaPlayer.VideoWidth / (float)_mediaPlayer.VideoHeight;
-                float currentViewAspectRatio = (float)currentViewWidth / (float)currentViewHeight;
+                float videoAspectRatio = (float)_mediaPlayer.VideoWidth / _mediaPlayer.VideoHeight;
+                float currentViewAspectRatio = (float)currentViewWidth / currentViewHeight;
 
-                var screen = _videoview.LayoutParameters;
+                var layoutParameters = _videoview.LayoutParameters;
                 if (videoAspectRatio > currentViewAspectRatio)
                 {
-                    screen.Width = currentViewWidth;
-                    screen.Height = (int)(currentViewWidth / videoAspectRatio);
+                    layoutParameters.Width = currentViewWidth;
+                    layoutParameters.Height = (int)(currentViewWidth / videoAspectRatio);
                 }
                 else
                 {
-                    screen.Height = currentViewHeight;
-                    screen.Width = (int)(videoAspectRatio * currentViewHeight);
+                    layoutParameters.Height = currentViewHeight;
+                    layoutParameters.Width = (int)(videoAspectRatio * currentViewHeight);
                 }
 
-                _videoview.LayoutParameters = screen;
+                _videoview.LayoutParameters = layoutParameters;
             }
             catch (Exception exc)
             {
@@ -886,7 +883,7 @@ namespace MelroLix.Droid
             formsWebView = webView;
             // Every client instance adds the same static handler to its own event, so each created
             // renderer client reports independently.
-            this.Navigated += WebViewYoutubeRenderer.NewEventHandler;
+            this.Navigated += WebViewYoutubeRenderer.OnNavigated;
         }
 
         [Obsolete("deprecated")]
@@ -903,7 +900,7 @@ namespace MelroLix.Droid
 
                 // Takes the 11 characters after "docid=" as the video key; fewer than 11 remaining
                 // characters makes Substring throw.
-                string url_converted = "http://youtube.com/watch?v=" + url.Substring(youtubeKeyIndex + "docid=".Length, 11);
+                string url_converted = "http://youtube.com/watch?v=" + url.Substring(youtubeKeyIndex + "docid=".Length, YouTube.YouTubeKeySize);
 
                 var src = new Xamarin.Forms.UrlWebViewSource() { Url = url_converted };
                 var nav = new Xamarin.Forms.WebNavigatedEventArgs(Xamarin.Forms.WebNavigationEvent.NewPage, src, url_converted, Xamarin.Forms.WebNavigationResult.Success);
@@ -925,7 +922,7 @@ namespace MelroLix.Droid
             {
                 _javaMode = true;
 
-                string url_converted = "http://youtube.com/watch?v=" + url.Substring(youtubeKeyIndex + "docid=".Length, 11);
+                string url_converted = "http://youtube.com/watch?v=" + url.Substring(youtubeKeyIndex + "docid=".Length, YouTube.YouTubeKeySize);
 
                 var src = new Xamarin.Forms.UrlWebViewSource() { Url = url_converted };
                 var nav = new Xamarin.Forms.WebNavigatedEventArgs(Xamarin.Forms.WebNavigationEvent.NewPage, src, url_converted, Xamarin.Forms.WebNavigationResult.Success);

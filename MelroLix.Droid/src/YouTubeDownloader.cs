@@ -27,7 +27,7 @@ namespace MelroLix.Droid
                     if (videoInfo.VideoType == VideoType.Mp4 || videoInfo.VideoType == VideoType.WebM)
                     {
                         if (videoInfo.Resolution < smallestResolution
-                                && videoInfo.Resolution >= 240
+                                && videoInfo.Resolution >= VideoProperties.LowestVideoQuality
                                  && videoInfo.AudioType != AudioType.Unknown)
                         {
                             smallestVideoInfo = videoInfo;
@@ -38,7 +38,7 @@ namespace MelroLix.Droid
                     if (videoInfo.VideoType == VideoType.Mp4 || videoInfo.VideoType == VideoType.WebM)
                     {
                         if (videoInfo.Resolution <= VideoProperties.VideoQuality
-                                && videoInfo.Resolution >= 240
+                                && videoInfo.Resolution >= VideoProperties.LowestVideoQuality
                                  && videoInfo.AudioType != AudioType.Unknown && videoInfo.Resolution > largestResolution)
                         {
                             if (videoInfo.RequiresDecryption)

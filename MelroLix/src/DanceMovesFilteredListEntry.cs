@@ -120,8 +120,7 @@ namespace MelroLix
             }
             else
             {
-                var imageSource = ImageSource.FromFile(result);
-                return imageSource;
+                return ImageSource.FromFile(result);
             }
         }
     }
@@ -140,12 +139,9 @@ namespace MelroLix
             // The binding must pass the TblVideos as ConverterParameter; a null parameter throws
             // here.
             var currVideo = (TblVideos)parameter;
-            var newID = currVideo.Id;
 
             // A non-string value becomes null before the lookup.
-            var imageSource = ImageConverterHelper.GetImageSource(value as string, ImageType.Preview, newID);
-
-            return imageSource;
+            return ImageConverterHelper.GetImageSource(value as string, ImageType.Preview, currVideo.Id);
         }
 
         public object ConvertBack(object value, Type targetType,
@@ -178,9 +174,7 @@ namespace MelroLix
             // thumbnail needs.
             var videoID = (DanceMovesFilteredListEntry.VideoID)value;
 
-            var imageSource = ImageConverterHelper.GetImageSource(videoID.VideoPath, ImageType.Thumbnail, videoID.Id);
-
-            return imageSource;
+            return ImageConverterHelper.GetImageSource(videoID.VideoPath, ImageType.Thumbnail, videoID.Id);
         }
 
         public object ConvertBack(object value, Type targetType,
@@ -203,9 +197,7 @@ namespace MelroLix
             System.Globalization.CultureInfo culture)
         {
             // The bound value must be a non-null bool, or the cast throws.
-            bool boolvalue = (bool)value;
-
-            if (boolvalue)
+            if ((bool)value)
             {
                 return ImageSource.FromFile("tickboxwhitetick70.png");
             }

@@ -14,10 +14,10 @@ namespace MelroLix
 		/// Reads the whole stream as HTML and returns its visible text; the stream is read but not
 		/// closed here.
 		/// </summary>
-		public string Convert(Stream path)
+		public string Convert(Stream stream)
 		{
 			var doc = new HtmlDocument();
-			doc.Load(path);
+			doc.Load(stream);
 			var sw = new StringWriter();
 			ConvertTo(doc.DocumentNode, sw);
 			sw.Flush();

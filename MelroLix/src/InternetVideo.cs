@@ -28,17 +28,16 @@ namespace MelroLix
                     // fetch data from the web.
                     using var httpClient = new HttpClient();
                     httpClient.Timeout = TimeSpan.FromMilliseconds(10000);
-                    HttpResponseMessage htmlContent = await httpClient.GetAsync(new Uri(youtubeUrl));
-                    htmlContent.EnsureSuccessStatusCode();
+                    HttpResponseMessage response = await httpClient.GetAsync(new Uri(youtubeUrl));
+                    response.EnsureSuccessStatusCode();
                     // The page is entity-decoded once up front, so the patterns below match plain
                     // quotes and brackets.
-                    var decodedString = PCLWebUtility.WebUtility.HtmlDecode(htmlContent.Content.ReadAsStringAsync().Result);
+                    var decodedString = PCLWebUtility.WebUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
 
                     // The greedy group runs to the last closing p tag on the same line, so it can
                     // take in more than the description; HtmlToText then strips the tags.
                     currentVideo.Comments = Regex.Match(decodedString, "\"eow-description\".*?>(?<MatchedString>.*)<\\/p>", RegexOptions.IgnoreCase).Groups["MatchedString"].Value;
-                    var htmlToTxt = new HtmlToText();
-                    currentVideo.Comments = htmlToTxt.ConvertHtml(currentVideo.Comments);
+                    currentVideo.Comments = new HtmlToText().ConvertHtml(currentVideo.Comments);
                     currentVideo.YoutubeVideoKey = youtubeUrl;
                     // If no publish date is found, a fixed early date is stored, so DateCreated is
                     // never left unset.
@@ -105,8 +104,7 @@ namespace MelroLix
             client.Timeout = TimeSpan.FromMilliseconds(30000);
             try
             {
-                byte[] img = await client.GetByteArrayAsync(thumbNailLink);
-                return(img);
+                return await client.GetByteArrayAsync(thumbNailLink);
               
             }
             catch(Exception)
@@ -117,9 +115,7 @@ namespace MelroLix
        
         public string FetchVideoKeyFromClipBoard()
         {
-            IClipBoard clipBoard = DependencyService.Get<IClipBoard>();
-            var newUrl = clipBoard.GetTextFromClipBoard();
-            return newUrl;
+            return DependencyService.Get<IClipBoard>().GetTextFromClipBoard();
         }
 
     }    

@@ -36,7 +36,7 @@ namespace MelroLix
                 // Only assignments through this property reach the handler; a binding or a direct
                 // SetValue call updates the stored value without notifying it.
                 if (ActionSetLeftValueSlider != null)
-                    ActionSetLeftValueSlider((float)value);
+                    ActionSetLeftValueSlider(value);
             }
         }
 
@@ -50,7 +50,7 @@ namespace MelroLix
                 SetValue(RightValueProperty, value);
 
                 if (ActionSetRightValueSlider != null)
-                    ActionSetRightValueSlider((float)value);
+                    ActionSetRightValueSlider(value);
             }
         }
 

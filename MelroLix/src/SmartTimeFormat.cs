@@ -10,8 +10,7 @@ namespace MelroLix
         /// </summary>
         public static string OptimizedFormat(double timeToConvertFromDouble)
         {
-            TimeSpan TimeToConvert = TimeSpan.FromMilliseconds (timeToConvertFromDouble);
-            return OptimizedFormat(TimeToConvert);
+            return OptimizedFormat(TimeSpan.FromMilliseconds (timeToConvertFromDouble));
         }
 
         private static string OptimizedFormat(TimeSpan timeToConvert)

@@ -145,8 +145,8 @@ namespace MelroLix
                        }
                        else if (_videoSlowDownValue < 0)
                        {
-                           var absTimeout = Math.Abs(_videoSlowDownValue);
-                           if (_videoSlowDownTicker % absTimeout > 0)
+                           var absSlowDownValue = Math.Abs(_videoSlowDownValue);
+                           if (_videoSlowDownTicker % absSlowDownValue > 0)
                            {
                                PlayAction?.Invoke();
                            }

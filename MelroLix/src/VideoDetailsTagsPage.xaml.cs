@@ -69,7 +69,7 @@ namespace MelroLix
             var text = ((Entry)sender).Text;
             // Keeps names at 25 characters by dropping the last character; a paste that overshoots
             // by more is trimmed one character per event.
-            if (text.Length > 25)
+            if (text.Length > App.TagNameLength)
             {
                 // remove last char
                 text = text.Remove(text.Length - 1);
@@ -200,8 +200,7 @@ namespace MelroLix
 
                 newTag.TagId = _rows[i].Id;
                 newTag.Name = _rows[i].Name;
-                var _used = await App.DanceMovesRepo.GetUsedTagsCountAsync(_rows[i].Id);
-                newTag.UsedCount = _used;
+                newTag.UsedCount = await App.DanceMovesRepo.GetUsedTagsCountAsync(_rows[i].Id);
                 newTag.IsDirty = false;
                 newTag.SwitchOn = false;
                 foreach (var tag in _currentMoveTagsList)

@@ -98,12 +98,12 @@ namespace MelroLix
             {
                 if (videoPath.Contains("v=") && videoPath.Contains("youtube"))
                 {
-                    return Regex.Match(videoPath, @"v=(?<MatchedString>.{" + 11 + "})",
+                    return Regex.Match(videoPath, @"v=(?<MatchedString>.{" + YouTube.YouTubeKeySize + "})",
                                 RegexOptions.IgnoreCase).Groups["MatchedString"].Value;
                 }
                 else if (videoPath.Contains("youtu.be"))
                 {
-                    return Regex.Match(videoPath, @"be\/(?<MatchedString>.{" + 11 + "})",
+                    return Regex.Match(videoPath, @"be\/(?<MatchedString>.{" + YouTube.YouTubeKeySize + "})",
                                     RegexOptions.IgnoreCase).Groups["MatchedString"].Value;
                 }
                 else

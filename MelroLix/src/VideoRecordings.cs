@@ -33,7 +33,7 @@ namespace MelroLix
                 _originalVideo = _currentVideo.YoutubeVideoKey;
                 _lastHeldVideo = null;
                 _lastHeldThumbNailPath = null;
-                _originalThumbNailPath = _currentVideo.ThumbNailVideo; ;
+                _originalThumbNailPath = _currentVideo.ThumbNailVideo;
             }
 
             thumbnails = new ThumbNails();

@@ -12,7 +12,7 @@ namespace MelroLix
 		{
 		}
 
-		public static void NewEventHandler (object sender, WebNavigatedEventArgs e)
+		public static void OnNavigated (object sender, WebNavigatedEventArgs e)
 		{
 			if (VideoPath.IsYouTubeSource (e.Url)) {
 				// Only YouTube addresses overwrite the link; other pages leave the previous value.

@@ -10,7 +10,6 @@ namespace MelroLix
         public WhatsNew()
         {
             InitializeComponent();
-            var assembly = typeof(WhatsNew).GetTypeInfo().Assembly;
             // The resource name is built from the product name, so the embedded file must sit
             // under that root namespace with the name Resources.WhatsNewBlob.html.
             Stream stream = Method.ExecuteMethod<Stream>(() => App.ProductBaseContexInstance.GetAssembly().GetManifestResourceStream(App.ProductBaseContexInstance.GetProductName() + ".Resources.WhatsNewBlob.html"),
