@@ -113,7 +113,7 @@ namespace WhatNote.Droid
     /// </summary>
     protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
     {
-      if (requestCode == 300)
+      if (requestCode == WSMediaPicker.MediaPickerActivityRequestCode)
       {
         string filePath = null;
         if (data != null)

@@ -44,8 +44,7 @@ namespace WhatNote
         public string GetProductVersion()
         {
             // Relies on each platform registering an IAppInfo implementation.
-            IAppInfo info = DependencyService.Get<IAppInfo>();
-            return info.AppVersionName;
+            return DependencyService.Get<IAppInfo>().AppVersionName;
         }
     }
 }

@@ -198,10 +198,9 @@ namespace WhatNote
 
 		void OnTextChanged(object sender, TextChangedEventArgs e)
 		{
-			var newText = e as TextChangedEventArgs;
 			// A null OldTextValue marks the first value pushed in by the binding, not a user edit,
 			// so it must not set NeedsUpdate.
-			if (newText.OldTextValue == null) return;
+			if (e.OldTextValue == null) return;
 
 			CurrentVideo.NeedsUpdate = true;
         }
@@ -368,8 +367,7 @@ namespace WhatNote
 				} 
 				else if (CurrentVideo.Title != matchedString) 
 				{
-					var result = false;
-					result = await DisplayAlert ("Overwriting Existing Title", string.Format("The new title\n\n{0}\n\nis different than your old one\n\n{1}\n\nDo you want to replace it?",matchedString,CurrentVideo.Title),"YES","NO");
+					var result = await DisplayAlert ("Overwriting Existing Title", string.Format("The new title\n\n{0}\n\nis different than your old one\n\n{1}\n\nDo you want to replace it?",matchedString,CurrentVideo.Title),"YES","NO");
 					if (result == true) {
 						CurrentVideo.Title = matchedString;
 					}
@@ -453,8 +451,8 @@ namespace WhatNote
 
 				await Navigation.PushModalAsync (new BusyPage ("... retrieving Data ..."), false);
 
-				var intern = new InternetVideo ();
-				string link = intern.FetchVideoKeyFromClipBoard ();
+				var internetVideo = new InternetVideo ();
+				string link = internetVideo.FetchVideoKeyFromClipBoard ();
 
 				var sourceId = VideoPath.GetSourceID (link);
 				bool result = false;
@@ -462,7 +460,7 @@ namespace WhatNote
 				// Only YouTube links need their data fetched; unknown links are dropped, and any
 				// other source is stored as the key directly.
 				if (sourceId == VideoPath.SourceID.YouTube) {
-					result = await intern.RetrieveDataFromYoutubeLink (link, MelroLix.Pages.Details.GetCurrentVideo (), true); 	
+					result = await internetVideo.RetrieveDataFromYoutubeLink (link, MelroLix.Pages.Details.GetCurrentVideo (), true); 	
 				} else if (sourceId == VideoPath.SourceID.Unknown) {
 					result = false;
 				} else {
@@ -571,9 +569,9 @@ namespace WhatNote
 		async void SaveCurrentTagData ()
 		{	
 			if (_moveDetailsTagsPage != null) {
-				var isDifferrent = await _moveDetailsTagsPage.UpdateCurrentTags ();
+				var tagsAccepted = await _moveDetailsTagsPage.UpdateCurrentTags ();
 
-				if (isDifferrent) {
+				if (tagsAccepted) {
 					_moveDetailsTagsPage = null;
 				} else {
 					_moveDetailsTagsPage = new VideoDetailsTagsPage ();
