@@ -12,8 +12,8 @@ using Xunit;
 namespace WhatNote.Tests
 {
 	/// <summary>
-	/// The rules the jobs rest on, through DanceMovesRepository on a real SQLite
-	/// file in a fresh device folder.
+	/// The repository's rules (tags, filters, duplicates, list import and export), through
+	/// DanceMovesRepository on a real SQLite file in a fresh device folder.
 	/// </summary>
 	public class RepositoryTests
 	{

@@ -96,8 +96,8 @@ namespace WhatNote.Tests
 			using (var server = new LocalServer())
 			{
 				server.Add("lists/bossa.wst", "application/xml", string.Format(Playlist, string.Empty));
-				string text = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wst");
-				File.WriteAllText(text, "just some text");
+				string textFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wst");
+				File.WriteAllText(textFile, "just some text");
 				var host = TestDevice.StartPreloaded();
 				try
 				{
@@ -105,14 +105,14 @@ namespace WhatNote.Tests
 					Assert.Contains("Served Bossa Groove", host.Do("answer OK"));
 					Assert.Contains("Playlist not found", host.Do("intent view " + server.Url("lists/gone.wst")));
 					host.Do("answer OK");
-					Assert.Contains("Can't import file", host.Do("intent view " + text));
+					Assert.Contains("Can't import file", host.Do("intent view " + textFile));
 					host.Do("answer OK");
 					Assert.Empty(host.Errors);
 				}
 				finally
 				{
 					host.Stop();
-					File.Delete(text);
+					File.Delete(textFile);
 				}
 			}
 		}
@@ -147,8 +147,8 @@ namespace WhatNote.Tests
 				string backup = host.Do("answer Backup");
 				Assert.Contains("Backing up your videos", backup);
 				Assert.Contains("attached: ", host.Do("answer Yes"));
-				string file = File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("WHATNOTE_DEVICE"), "sdcard", "WhatNote", "WhatNote_backup.wst"));
-				Assert.Equal(13, Regex.Matches(file, "<Video ").Count);
+				string backupXml = File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("WHATNOTE_DEVICE"), "sdcard", "WhatNote", "WhatNote_backup.wst"));
+				Assert.Equal(13, Regex.Matches(backupXml, "<Video ").Count);
 				Assert.Empty(host.Errors);
 			}
 			finally

@@ -1,5 +1,5 @@
 // Stand-in for Android.Content of Mono.Android: the context with its system services (clipboard,
-// audio, window), intents, the clipboard, the content resolver (file:// URIs only) and shared
+// window), intents, the clipboard, the content resolver (file:// URIs only) and shared
 // preferences' interfaces.
 using System.Collections.Generic;
 using Android.Content.PM;

@@ -235,7 +235,7 @@ namespace Android.Media
 		}
 
 		/// <summary>
-		/// A released player, or one without a source, throws as Android's does.
+		/// A released player throws, as Android's does.
 		/// </summary>
 		void CheckUsable()
 		{
@@ -368,7 +368,7 @@ namespace Android.Media
 				int headerSize = 8;
 				if (size == 1)
 				{
-					size = (long)ReadUInt(data, p + 8, 8);
+					size = ReadUInt(data, p + 8, 8);
 					headerSize = 16;
 				}
 				else if (size == 0)

@@ -238,7 +238,6 @@ namespace Android.Host
 					case RangeSlider.RangeSliderView range:
 						string bounds = " (" + Number(range.MinValue) + ".." + Number(range.MaxValue) + ")";
 						screen.Item("range left", range, Number(range.LeftValue) + bounds);
-						screen.Items[screen.Items.Count - 1].Right = false;
 						screen.Item("range right", range, Number(range.RightValue) + bounds);
 						screen.Items[screen.Items.Count - 1].Right = true;
 						break;
@@ -533,19 +532,17 @@ namespace Android.Host
 			target = target.Trim();
 			if (int.TryParse(target, out int number))
 			{
-				var numbered = _items.FirstOrDefault(i => i.Number == number);
-				return numbered ?? throw new CommandException("no element " + number + " on the screen");
+				return _items.FirstOrDefault(i => i.Number == number) ?? throw new CommandException("no element " + number + " on the screen");
 			}
-			var item = _items.FirstOrDefault(i => i.Texts.Any(t => t == target))
+			return _items.FirstOrDefault(i => i.Texts.Any(t => t == target))
 				?? _items.FirstOrDefault(i => i.Texts.Any(t => string.Equals(t, target, StringComparison.OrdinalIgnoreCase)))
-				?? _items.FirstOrDefault(i => i.Texts.Any(t => t.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0));
-			return item ?? throw new CommandException("no element \"" + target + "\" on the screen");
+				?? _items.FirstOrDefault(i => i.Texts.Any(t => t.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0))
+				?? throw new CommandException("no element \"" + target + "\" on the screen");
 		}
 
 		static void Set<T>(ScreenItem item, string what, Action<T> set) where T : class
 		{
-			var target = item.Target as T ?? throw new CommandException(item.Number + " is not " + what);
-			set(target);
+			set(item.Target as T ?? throw new CommandException(item.Number + " is not " + what));
 		}
 
 		static int IndexOf(IList<string> items, string text)
